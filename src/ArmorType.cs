@@ -1,0 +1,12 @@
+/// <summary>
+/// None marks an enemy without head protection.
+/// </summary>
+public enum ArmorType
+{
+    None,
+    RoadCone,
+    Bucket,
+    FootballHelmet,
+    MiningHelmet,
+    ScreenDoor
+}

@@ -1,0 +1,9 @@
+public interface IZombie
+{
+   /// <summary>
+   /// Lowers the enemy's health by the given amount.
+   /// </summary>
+   void TakeDamage(float damage);
+   bool IsAlive();
+
+}
