@@ -530,6 +530,7 @@ public class PlantManager : MonoBehaviour
         if (basePlant != null)
         {
             // 设置植物在网格中的位置
+            basePlant.plantName = plantName;
             basePlant.SetGridPosition(gridPosition);
             
             // 在网格中标记为已占用

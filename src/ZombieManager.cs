@@ -191,13 +191,13 @@ public class ZombieManager : MonoBehaviour
         
         if (plantLayerMaskField != null)
         {
-            // 检查是否已有"plant"层
-            LayerMask plantLayer = LayerMask.GetMask("plant");
-            // GetMask returns 0 when no layer named "plant" exists; writing that mask would make
+            // 检查是否已有"Plants"层
+            LayerMask plantLayer = LayerMask.GetMask("Plants");
+            // GetMask returns 0 when no layer named "Plants" exists; writing that mask would make
             // the zombie's plant detection match nothing, so the field is left as it was.
             if (plantLayer.value == 0)
             {
-                Debug.LogWarning("未找到plant层，请确保项目中定义了plant层");
+                Debug.LogWarning("未找到Plants层，请确保项目中定义了Plants层");
                 return;
             }
             

@@ -377,6 +377,13 @@ public class ZombieWaveController : MonoBehaviour
 
         LevelConfig.WaveData wave = levelConfig.waves[waveIndex];
 
+        // 计算本波次要生成的僵尸总数
+        int totalZombiesInWave = levelConfig.GetZombieCountInWave(waveIndex);
+        
+        // 设置僵尸计数 - 立即设置为总数，避免提前显示胜利
+        zombiesRemainingInWave = totalZombiesInWave;
+        lastZombiesRemaining = zombiesRemainingInWave;
+        
         // 等待波次开始前的延迟
         if (!skipDelay && wave.delayBeforeWave > 0)
         {
@@ -384,13 +391,6 @@ public class ZombieWaveController : MonoBehaviour
         }
 
         isSpawningWave = true;
-        
-        // 计算本波次要生成的僵尸总数
-        int totalZombiesInWave = levelConfig.GetZombieCountInWave(waveIndex);
-        
-        // 设置僵尸计数 - 立即设置为总数，避免提前显示胜利
-        zombiesRemainingInWave = totalZombiesInWave;
-        lastZombiesRemaining = zombiesRemainingInWave;
         
         // 触发波次开始事件
         onWaveStart?.Invoke(waveIndex);
@@ -498,6 +498,7 @@ public class ZombieWaveController : MonoBehaviour
                 if (zombie != null)
                 {
                     // 监听僵尸死亡事件
+                    zombie.OnZombieDestroyed -= RegisterZombieKilled;
                     zombie.OnZombieDestroyed += RegisterZombieKilled;
                     
                     // 通知外部僵尸已生成

@@ -1,0 +1,243 @@
+// Stand-in for Unity's engine (UnityEngine): AudioClip read from .wav headers and AudioSource play state (no sound).
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        public float length { get; private set; }
+        public int frequency { get; private set; } = 44100;
+        public int channels { get; private set; } = 1;
+        public int samples { get { return (int)(length * frequency); } }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            AudioClip c = new AudioClip();
+            c.name = name;
+            c.channels = channels;
+            c.frequency = frequency;
+            c.length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
+            return c;
+        }
+
+        internal static AudioClip FromWav(string file)
+        {
+            AudioClip c = new AudioClip();
+            c.name = Path.GetFileNameWithoutExtension(file);
+            try
+            {
+                using (BinaryReader r = new BinaryReader(File.OpenRead(file)))
+                {
+                    r.ReadBytes(12);
+                    int byteRate = 0;
+                    while (r.BaseStream.Position + 8 <= r.BaseStream.Length)
+                    {
+                        string id = new string(r.ReadChars(4));
+                        int size = r.ReadInt32();
+                        long next = r.BaseStream.Position + size + (size & 1);
+                        if (id == "fmt ")
+                        {
+                            r.ReadInt16();
+                            c.channels = r.ReadInt16();
+                            c.frequency = r.ReadInt32();
+                            byteRate = r.ReadInt32();
+                        }
+                        else if (id == "data")
+                        {
+                            long bytes = Math.Min(size, r.BaseStream.Length - r.BaseStream.Position);
+                            c.length = byteRate > 0 ? (float)bytes / byteRate : 0f;
+                            break;
+                        }
+                        r.BaseStream.Position = next;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("Could not read audio clip " + file + ": " + e.Message);
+            }
+            return c;
+        }
+    }
+
+    public enum AudioRolloffMode
+    {
+        Logarithmic = 0,
+        Linear = 1,
+        Custom = 2
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        internal static readonly List<AudioSource> s_All = new List<AudioSource>();
+
+        private bool m_Playing;
+        private bool m_Paused;
+        private float m_OneShot;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public bool mute { get; set; }
+        public float time { get; set; }
+        public float spatialBlend { get; set; }
+        public int priority { get; set; } = 128;
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public AudioRolloffMode rolloffMode { get; set; }
+        public bool ignoreListenerPause { get; set; }
+        public UnityEngine.Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+        public bool isPlaying
+        {
+            get { return (m_Playing && !m_Paused) || m_OneShot > 0f; }
+        }
+
+        public void Play()
+        {
+            if (clip == null || !isActiveAndEnabled)
+            {
+                return;
+            }
+            m_Playing = true;
+            m_Paused = false;
+            time = 0f;
+        }
+
+        public void PlayDelayed(float delay)
+        {
+            Play();
+        }
+
+        public void Stop()
+        {
+            m_Playing = false;
+            m_Paused = false;
+            m_OneShot = 0f;
+            time = 0f;
+        }
+
+        public void Pause()
+        {
+            if (m_Playing)
+            {
+                m_Paused = true;
+            }
+        }
+
+        public void UnPause()
+        {
+            m_Paused = false;
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+            PlayOneShot(clip, 1f);
+        }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip != null && isActiveAndEnabled)
+            {
+                m_OneShot = Math.Max(m_OneShot, clip.length);
+            }
+        }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
+        {
+            PlayClipAtPoint(clip, position, 1f);
+        }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
+        {
+        }
+
+        internal void Tick(float dt)
+        {
+            if (m_Destroyed || !isActiveAndEnabled)
+            {
+                return;
+            }
+            float step = dt * Math.Abs(pitch);
+            if (m_OneShot > 0f)
+            {
+                m_OneShot = Math.Max(0f, m_OneShot - step);
+            }
+            if (!m_Playing || m_Paused || clip == null)
+            {
+                return;
+            }
+            time += step;
+            if (time >= clip.length)
+            {
+                if (loop && clip.length > 0f)
+                {
+                    time %= clip.length;
+                }
+                else
+                {
+                    m_Playing = false;
+                    time = 0f;
+                }
+            }
+        }
+
+        internal override void EngineEnable()
+        {
+            if (playOnAwake && clip != null)
+            {
+                m_Playing = true;
+                m_Paused = false;
+                time = 0f;
+            }
+        }
+
+        internal override void EngineDisable()
+        {
+            m_Playing = false;
+            m_Paused = false;
+            m_OneShot = 0f;
+        }
+
+        internal override void Register()
+        {
+            s_All.Add(this);
+        }
+
+        internal override void Unregister()
+        {
+            s_All.Remove(this);
+        }
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixerGroup : UnityEngine.Object
+    {
+    }
+
+    public class AudioMixer : UnityEngine.Object
+    {
+        public bool SetFloat(string name, float value)
+        {
+            return false;
+        }
+
+        public bool GetFloat(string name, out float value)
+        {
+            value = 0f;
+            return false;
+        }
+    }
+}
