@@ -78,25 +78,11 @@ namespace UnityEngine
         public List<AnimatorState> states = new List<AnimatorState>();
         public List<AnimatorTransition> transitions = new List<AnimatorTransition>();
 
-        public AnimationClip[] animationClips
-        {
-            get
-            {
-                List<AnimationClip> r = new List<AnimationClip>();
-                foreach (AnimatorState s in states)
-                {
-                    r.Add(new AnimationClip { name = s.name, length = s.length });
-                }
-                return r.ToArray();
-            }
-        }
     }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1f;
-        public bool isLooping { get; set; }
-        public float frameRate { get; set; } = 60f;
     }
 
     public struct AnimatorClipInfo
@@ -116,17 +102,7 @@ namespace UnityEngine
         public int shortNameHash { get { return Animator.StringToHash(m_Name ?? ""); } }
         public int fullPathHash { get { return Animator.StringToHash("Base Layer." + m_Name); } }
 
-        public bool IsName(string name)
-        {
-            return m_Name != null && (name == m_Name || name == "Base Layer." + m_Name);
-        }
-    }
-
-    public enum AnimatorCullingMode
-    {
-        AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
+        public bool IsName(string name) { return m_Name != null && (name == m_Name || name == "Base Layer." + m_Name); }
     }
 
     public class Animator : Behaviour
@@ -142,8 +118,6 @@ namespace UnityEngine
 
         public bool applyRootMotion { get; set; }
         public float speed { get; set; } = 1f;
-        public AnimatorCullingMode cullingMode { get; set; }
-        public bool keepAnimatorStateOnDisable { get; set; }
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -154,11 +128,6 @@ namespace UnityEngine
                 Rebind();
             }
         }
-
-        public bool isInitialized { get { return m_Controller != null; } }
-        public bool hasRootMotion { get { return m_Controller != null; } }
-        public int layerCount { get { return m_Controller != null ? 1 : 0; } }
-        public int parameterCount { get { return parameters.Length; } }
 
         public AnimatorControllerParameter[] parameters
         {
@@ -238,26 +207,15 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { SetValue(name, value); }
         public void SetFloat(int id, float value) { SetValue(NameOf(id), value); }
         public float GetFloat(string name) { return GetValue(name); }
-        public float GetFloat(int id) { return GetValue(NameOf(id)); }
         public void SetInteger(string name, int value) { SetValue(name, value); }
-        public void SetInteger(int id, int value) { SetValue(NameOf(id), value); }
         public int GetInteger(string name) { return (int)GetValue(name); }
-        public int GetInteger(int id) { return (int)GetValue(NameOf(id)); }
         public void SetTrigger(string name) { SetValue(name, 1f); }
         public void SetTrigger(int id) { SetValue(NameOf(id), 1f); }
         public void ResetTrigger(string name) { SetValue(name, 0f); }
         public void ResetTrigger(int id) { SetValue(NameOf(id), 0f); }
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }
 
-        public bool HasState(int layerIndex, int stateID)
-        {
-            return m_Controller != null && m_Controller.states.Exists(s => StringToHash(s.name) == stateID);
-        }
-
-        public void Play(string stateName)
-        {
-            Play(stateName, 0, 0f);
-        }
+        public void Play(string stateName) { Play(stateName, 0, 0f); }
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
@@ -276,10 +234,7 @@ namespace UnityEngine
             m_StateTime = 0f;
         }
 
-        public void Update(float deltaTime)
-        {
-            Tick(deltaTime, false);
-        }
+        public void Update(float deltaTime) { Tick(deltaTime, false); }
 
         private void EnsureState()
         {
@@ -313,7 +268,7 @@ namespace UnityEngine
                 return new AnimatorClipInfo[0];
             }
             AnimatorClipInfo ci = new AnimatorClipInfo();
-            ci.clip = new AnimationClip { name = m_State.name, length = m_State.length, isLooping = m_State.loop };
+            ci.clip = new AnimationClip { name = m_State.name, length = m_State.length };
             ci.weight = 1f;
             return new[] { ci };
         }
@@ -413,14 +368,8 @@ namespace UnityEngine
             }
         }
 
-        internal override void Register()
-        {
-            s_All.Add(this);
-        }
+        internal override void Register() { s_All.Add(this); }
 
-        internal override void Unregister()
-        {
-            s_All.Remove(this);
-        }
+        internal override void Unregister() { s_All.Remove(this); }
     }
 }

@@ -62,13 +62,6 @@ namespace UnityEngine
         }
     }
 
-    public enum AudioRolloffMode
-    {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2
-    }
-
     public sealed class AudioSource : Behaviour
     {
         internal static readonly List<AudioSource> s_All = new List<AudioSource>();
@@ -84,18 +77,8 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public bool mute { get; set; }
         public float time { get; set; }
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public AudioRolloffMode rolloffMode { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public UnityEngine.Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        public bool isPlaying
-        {
-            get { return (m_Playing && !m_Paused) || m_OneShot > 0f; }
-        }
+        public bool isPlaying { get { return (m_Playing && !m_Paused) || m_OneShot > 0f; } }
 
         public void Play()
         {
@@ -106,11 +89,6 @@ namespace UnityEngine
             m_Playing = true;
             m_Paused = false;
             time = 0f;
-        }
-
-        public void PlayDelayed(float delay)
-        {
-            Play();
         }
 
         public void Stop()
@@ -129,15 +107,9 @@ namespace UnityEngine
             }
         }
 
-        public void UnPause()
-        {
-            m_Paused = false;
-        }
+        public void UnPause() { m_Paused = false; }
 
-        public void PlayOneShot(AudioClip clip)
-        {
-            PlayOneShot(clip, 1f);
-        }
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
@@ -147,10 +119,7 @@ namespace UnityEngine
             }
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-            PlayClipAtPoint(clip, position, 1f);
-        }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
@@ -203,41 +172,15 @@ namespace UnityEngine
             m_OneShot = 0f;
         }
 
-        internal override void Register()
-        {
-            s_All.Add(this);
-        }
+        internal override void Register() { s_All.Add(this); }
 
-        internal override void Unregister()
-        {
-            s_All.Remove(this);
-        }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
+        internal override void Unregister() { s_All.Remove(this); }
     }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : UnityEngine.Object
+    internal static class AudioPlaceholder
     {
-    }
-
-    public class AudioMixer : UnityEngine.Object
-    {
-        public bool SetFloat(string name, float value)
-        {
-            return false;
-        }
-
-        public bool GetFloat(string name, out float value)
-        {
-            value = 0f;
-            return false;
-        }
     }
 }

@@ -183,7 +183,7 @@ namespace UnityEngine
             {
                 return Skip;
             }
-            if (declared.Namespace == "UnityEngine.Events" && !declared.IsAbstract && !declared.IsInterface)
+            if (IsEvent(declared) && !declared.IsAbstract && !declared.IsInterface)
             {
                 return Activator.CreateInstance(declared, true);
             }
@@ -245,9 +245,18 @@ namespace UnityEngine
             return Skip;
         }
 
-        private static bool IsList(Type t)
+        private static bool IsEvent(Type t)
         {
-            return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+            for (Type x = t; x != null; x = x.BaseType)
+            {
+                if (x.Namespace == "UnityEngine.Events")
+                {
+                    return true;
+                }
+            }
+            return false;
         }
+
+        private static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
     }
 }

@@ -25,7 +25,6 @@ namespace UnityEngine
             internal string name;
             internal MethodInfo method;
             internal double time;
-            internal float repeat;
         }
 
         internal static readonly List<GameObject> s_Live = new List<GameObject>();
@@ -59,10 +58,7 @@ namespace UnityEngine
             s_Scenes[name] = build;
         }
 
-        public static GameObject CreatePrefab(string name)
-        {
-            return new GameObject(name, true, false, false);
-        }
+        public static GameObject CreatePrefab(string name) { return new GameObject(name, true, false, false); }
 
         public static IEnumerable<GameObject> LiveObjects()
         {
@@ -84,15 +80,9 @@ namespace UnityEngine
             s_MousePosition.z = 0f;
         }
 
-        public static void PressMouse(int button)
-        {
-            s_Mouse.Add(button);
-        }
+        public static void PressMouse(int button) { s_Mouse.Add(button); }
 
-        public static void PressKey(KeyCode key)
-        {
-            s_Keys.Add(key);
-        }
+        public static void PressKey(KeyCode key) { s_Keys.Add(key); }
 
         public static void Run(float seconds)
         {
@@ -207,14 +197,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (e.repeat > 0f)
-                {
-                    e.time += e.repeat;
-                }
-                else
-                {
-                    s_Invokes.Remove(e);
-                }
+                s_Invokes.Remove(e);
                 Call(e.owner, e.method, null);
             }
 
@@ -303,6 +286,12 @@ namespace UnityEngine
             if (t > 0f)
             {
                 s_Delayed.Add(new KeyValuePair<Object, double>(obj, Time.timeAsDouble + t));
+                return;
+            }
+            GameObject owner = obj as GameObject ?? (obj as Component)?.m_GameObject;
+            if (owner != null && owner.m_IsPrefab)
+            {
+                Debug.LogError("Destroying assets is not permitted to avoid data loss: " + obj.name);
                 return;
             }
             if (obj is Transform)
@@ -550,37 +539,39 @@ namespace UnityEngine
             }
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        internal static MethodInfo FindMethod(Type type, string name) { return FindMethod(type, name, false); }
+
+        private static MethodInfo FindMethod(Type type, string name, bool withArg)
         {
             lock (s_Methods)
             {
-                if (s_Methods.TryGetValue((type, name), out MethodInfo found))
+                string key = withArg ? name + "(1)" : name;
+                if (s_Methods.TryGetValue((type, key), out MethodInfo found))
                 {
                     return found;
                 }
-                MethodInfo m = null;
-                for (Type t = type; t != null && m == null; t = t.BaseType)
+                MethodInfo zero = null, one = null;
+                for (Type t = type; t != null && zero == null && one == null; t = t.BaseType)
                 {
                     foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (mi.Name == name && mi.GetParameters().Length <= 1 && !mi.IsGenericMethodDefinition)
+                        if (mi.Name == name && !mi.IsGenericMethodDefinition)
                         {
-                            m = mi;
-                            if (mi.GetParameters().Length == 0)
-                            {
-                                break;
-                            }
+                            int n = mi.GetParameters().Length;
+                            zero = n == 0 ? zero ?? mi : zero;
+                            one = n == 1 ? one ?? mi : one;
                         }
                     }
                 }
-                s_Methods[(type, name)] = m;
+                MethodInfo m = withArg ? one ?? zero : zero;
+                s_Methods[(type, key)] = m;
                 return m;
             }
         }
 
         internal static void Send(Object target, string message, object arg)
         {
-            MethodInfo m = FindMethod(target.GetType(), message);
+            MethodInfo m = FindMethod(target.GetType(), message, arg != null);
             if (m != null)
             {
                 Call(target, m, arg);
@@ -612,7 +603,15 @@ namespace UnityEngine
 
         internal static void LogException(Exception e)
         {
-            Console.WriteLine("[Exception] " + e.GetType().Name + ": " + e.Message + Environment.NewLine + e.StackTrace);
+            System.Text.StringBuilder b = new System.Text.StringBuilder("[Exception] " + e.GetType().Name + ": " + e.Message);
+            foreach (string line in (e.StackTrace ?? "").Split('\n'))
+            {
+                if (line.Length > 0 && !line.Contains("System.Reflection") && !line.Contains("InvokeStub_") && !line.Contains("UnityEngine.Host."))
+                {
+                    b.Append(Environment.NewLine).Append(line.TrimEnd('\r'));
+                }
+            }
+            Console.WriteLine(b.ToString());
         }
     }
 }

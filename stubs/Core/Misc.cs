@@ -26,10 +26,8 @@ namespace UnityEngine
         public static float smoothDeltaTime { get { return s_Delta; } }
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
         public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoad); } }
-        public static float fixedTime { get { return (float)s_Time; } }
         public static int frameCount { get { return s_Frame; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
         public static float timeScale
         {
@@ -106,40 +104,25 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeReference : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute
     {
     }
 
-    public abstract class PropertyAttribute : Attribute
-    {
-    }
-
-    public sealed class HeaderAttribute : PropertyAttribute
+    public sealed class HeaderAttribute : Attribute
     {
         public readonly string header;
 
-        public HeaderAttribute(string header)
-        {
-            this.header = header;
-        }
+        public HeaderAttribute(string header) { this.header = header; }
     }
 
-    public sealed class TooltipAttribute : PropertyAttribute
+    public sealed class TooltipAttribute : Attribute
     {
         public readonly string tooltip;
 
-        public TooltipAttribute(string tooltip)
-        {
-            this.tooltip = tooltip;
-        }
+        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
     }
 
-    public sealed class RangeAttribute : PropertyAttribute
+    public sealed class RangeAttribute : Attribute
     {
         public readonly float min;
         public readonly float max;
@@ -151,41 +134,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class MinAttribute : PropertyAttribute
-    {
-        public readonly float min;
-
-        public MinAttribute(float min)
-        {
-            this.min = min;
-        }
-    }
-
-    public sealed class SpaceAttribute : PropertyAttribute
-    {
-        public readonly float height;
-
-        public SpaceAttribute() : this(8f)
-        {
-        }
-
-        public SpaceAttribute(float height)
-        {
-            this.height = height;
-        }
-    }
-
-    public sealed class TextAreaAttribute : PropertyAttribute
-    {
-        public TextAreaAttribute()
-        {
-        }
-
-        public TextAreaAttribute(int minLines, int maxLines)
-        {
-        }
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -193,15 +141,9 @@ namespace UnityEngine
         public Type m_Type1;
         public Type m_Type2;
 
-        public RequireComponent(Type requiredComponent)
-        {
-            m_Type0 = requiredComponent;
-        }
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent)
-        {
-            m_Type1 = requiredComponent2;
-        }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
 
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2)
         {
@@ -215,52 +157,6 @@ namespace UnityEngine
         public string menuName { get; set; }
         public string fileName { get; set; }
         public int order { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class AddComponentMenu : Attribute
-    {
-        public AddComponentMenu(string menuName)
-        {
-        }
-
-        public AddComponentMenu(string menuName, int order)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DefaultExecutionOrder : Attribute
-    {
-        public DefaultExecutionOrder(int order)
-        {
-            this.order = order;
-        }
-
-        public int order { get; private set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class ContextMenu : Attribute
-    {
-        public ContextMenu(string itemName)
-        {
-        }
     }
 
     public enum KeyCode
@@ -293,44 +189,20 @@ namespace UnityEngine
         public static bool anyKey { get { return anyKeyDown; } }
         public static float GetAxis(string axisName) { return 0f; }
         public static float GetAxisRaw(string axisName) { return 0f; }
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
-        public static int touchCount { get { return 0; } }
-    }
-
-    public enum RuntimePlatform
-    {
-        WindowsPlayer = 2,
-        LinuxPlayer = 13
     }
 
     public static class Application
     {
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
-        public static string version { get { return "1.0"; } }
-        public static string productName { get { return "Game"; } }
         public static string dataPath { get { return AppContext.BaseDirectory; } }
         public static string persistentDataPath { get { return AppContext.BaseDirectory; } }
-        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 
-        public static void Quit()
-        {
-            Host.QuitRequested = true;
-        }
+        public static void Quit() { Host.QuitRequested = true; }
 
-        public static void Quit(int exitCode)
-        {
-            Host.QuitRequested = true;
-        }
-
-        public static void OpenURL(string url)
-        {
-            Console.WriteLine("OpenURL: " + url);
-        }
+        public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
     }
 
     public struct LayerMask
@@ -342,15 +214,9 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
 
-        public static int NameToLayer(string layerName)
-        {
-            return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(Host.s_Layers, layerName);
-        }
+        public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(Host.s_Layers, layerName); }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < 32 ? Host.s_Layers[layer] : "";
-        }
+        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? Host.s_Layers[layer] : ""; }
 
         public static int GetMask(params string[] layerNames)
         {
@@ -396,10 +262,7 @@ namespace UnityEngine
             }
         }
 
-        private static string Escape(string s)
-        {
-            return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r");
-        }
+        private static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }
 
         private static string Unescape(string s)
         {
@@ -449,15 +312,9 @@ namespace UnityEngine
             return s != null && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
         }
 
-        public static string GetString(string key, string defaultValue)
-        {
-            return Get(key, 's') ?? defaultValue;
-        }
+        public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }
 
-        public static bool HasKey(string key)
-        {
-            return Data.ContainsKey(key);
-        }
+        public static bool HasKey(string key) { return Data.ContainsKey(key); }
 
         public static void DeleteKey(string key)
         {
@@ -504,28 +361,7 @@ namespace UnityEngine
             return r;
         }
 
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll<Object>(path);
-        }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            if (!typeof(T).IsAssignableFrom(typeof(AudioClip)))
-            {
-                return null;
-            }
-            string dir = Path.GetDirectoryName(path) ?? "";
-            string name = Path.GetFileName(path);
-            foreach (AudioClip c in LoadClips(dir))
-            {
-                if (c.name == name)
-                {
-                    return c as T;
-                }
-            }
-            return null;
-        }
+        public static Object[] LoadAll(string path) { return LoadAll<Object>(path); }
 
         private static AudioClip[] LoadClips(string path)
         {
@@ -548,10 +384,6 @@ namespace UnityEngine
             AudioClip[] arr = list.ToArray();
             s_Clips[key] = arr;
             return arr;
-        }
-
-        public static void UnloadUnusedAssets()
-        {
         }
     }
 }

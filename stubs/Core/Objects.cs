@@ -6,21 +6,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
-    public enum FindObjectsSortMode
-    {
-        None,
-        InstanceID
-    }
-
     public class Object
     {
         private static int s_NextId;
@@ -34,27 +19,13 @@ namespace UnityEngine
             set { SetName(value); }
         }
 
-        public HideFlags hideFlags { get; set; }
+        internal virtual string GetName() { return m_Name; }
 
-        internal virtual string GetName()
-        {
-            return m_Name;
-        }
+        internal virtual void SetName(string value) { m_Name = value; }
 
-        internal virtual void SetName(string value)
-        {
-            m_Name = value;
-        }
+        public int GetInstanceID() { return m_InstanceID; }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceID;
-        }
-
-        internal static bool IsNull(Object o)
-        {
-            return ReferenceEquals(o, null) || o.m_Destroyed;
-        }
+        internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
 
         public static bool operator ==(Object x, Object y)
         {
@@ -66,15 +37,9 @@ namespace UnityEngine
             return ReferenceEquals(x, y);
         }
 
-        public static bool operator !=(Object x, Object y)
-        {
-            return !(x == y);
-        }
+        public static bool operator !=(Object x, Object y) { return !(x == y); }
 
-        public static implicit operator bool(Object exists)
-        {
-            return !IsNull(exists);
-        }
+        public static implicit operator bool(Object exists) { return !IsNull(exists); }
 
         public override bool Equals(object other)
         {
@@ -85,30 +50,15 @@ namespace UnityEngine
             return false;
         }
 
-        public override int GetHashCode()
-        {
-            return m_InstanceID;
-        }
+        public override int GetHashCode() { return m_InstanceID; }
 
-        public override string ToString()
-        {
-            return m_Destroyed ? "null" : name + " (" + GetType().FullName + ")";
-        }
+        public override string ToString() { return m_Destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
 
-        public static void Destroy(Object obj)
-        {
-            Host.Destroy(obj, 0f);
-        }
+        public static void Destroy(Object obj) { Host.Destroy(obj, 0f); }
 
-        public static void Destroy(Object obj, float t)
-        {
-            Host.Destroy(obj, t);
-        }
+        public static void Destroy(Object obj, float t) { Host.Destroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            Host.DestroyNow(obj, true);
-        }
+        public static void DestroyImmediate(Object obj) { Host.DestroyNow(obj, true); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -120,30 +70,15 @@ namespace UnityEngine
             go.transform.root.gameObject.m_DontDestroy = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), false);
-        }
+        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), includeInactive);
-        }
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return (T)FindObjectOfType(typeof(T), includeInactive); }
 
-        public static T FindFirstObjectByType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), false);
-        }
+        public static T FindFirstObjectByType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
 
-        public static T FindAnyObjectByType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), false);
-        }
+        public static T FindAnyObjectByType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return FindObjectsOfType<T>(false);
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType<T>(false); }
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
@@ -153,15 +88,7 @@ namespace UnityEngine
             return r;
         }
 
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(false);
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            return FindObjectOfType(type, false);
-        }
+        public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
 
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
@@ -169,17 +96,14 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
 
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return FindObjectsOfType(type, false);
-        }
+        public static Object[] FindObjectsOfType(Type type) { return FindObjectsOfType(type, false); }
 
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             List<Object> r = new List<Object>();
             foreach (GameObject go in Host.s_Live)
             {
-                if (go.m_Destroyed || !(includeInactive || go.activeInHierarchy))
+                if (go.m_Destroyed || go.m_Building || !(includeInactive || go.activeInHierarchy))
                 {
                     continue;
                 }
@@ -199,15 +123,9 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return Cloner.Instantiate(original, null, false, null, null);
-        }
+        public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, false, null, null); }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Instantiate(original, parent, false, null, null);
-        }
+        public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false, null, null); }
 
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
@@ -224,10 +142,7 @@ namespace UnityEngine
             return Cloner.Instantiate(original, parent, false, position, rotation);
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, false, null, null);
-        }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null, false, null, null); }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
@@ -264,10 +179,7 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name)
-        {
-            Init(name, false, false);
-        }
+        public GameObject(string name) { Init(name, false, false); }
 
         public GameObject(string name, params Type[] components)
         {
@@ -302,16 +214,12 @@ namespace UnityEngine
             }
         }
 
-        internal bool IsLive
-        {
-            get { return !m_Destroyed && !m_IsPrefab && !m_Building; }
-        }
+        internal bool IsLive { get { return !m_Destroyed && !m_IsPrefab && !m_Building; } }
 
         public Transform transform { get { return m_Transform; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf { get { return m_ActiveSelf; } }
-        public bool isStatic { get; set; }
 
         public int layer
         {
@@ -344,15 +252,9 @@ namespace UnityEngine
             Host.Refresh(this);
         }
 
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
+        public bool CompareTag(string tag) { return this.tag == tag; }
 
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         public Component AddComponent(Type type)
         {
@@ -438,10 +340,7 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
-        }
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
@@ -449,10 +348,7 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return GetComponentsInChildren<T>(false);
-        }
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -494,20 +390,7 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> r = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                r.AddRange(t.m_GameObject.GetComponents<T>());
-            }
-            return r.ToArray();
-        }
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null);
-        }
+        public void SendMessage(string methodName) { SendMessage(methodName, null); }
 
         public void SendMessage(string methodName, object value)
         {
@@ -531,23 +414,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in Host.s_Live)
-            {
-                if (!go.m_Destroyed && go.activeInHierarchy && go.tag == tag)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindWithTag(tag);
-        }
     }
 
     public class Component : Object
@@ -566,10 +432,7 @@ namespace UnityEngine
             set { m_GameObject.tag = value; }
         }
 
-        internal override string GetName()
-        {
-            return m_GameObject == null ? base.GetName() : m_GameObject.name;
-        }
+        internal override string GetName() { return m_GameObject == null ? base.GetName() : m_GameObject.name; }
 
         internal override void SetName(string value)
         {
@@ -609,9 +472,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(); }
-        public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName, null); }
-        public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
     }
 
     public class Behaviour : Component
@@ -632,10 +492,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled
-        {
-            get { return m_Enabled && m_GameObject != null && m_GameObject.IsLive && m_GameObject.activeInHierarchy; }
-        }
+        public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.IsLive && m_GameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -657,12 +514,6 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = Host.FindMethod(GetType(), methodName);
-            return m == null ? null : StartCoroutine(m.Invoke(this, null) as IEnumerator);
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null && routine.m_Owner == this)
@@ -671,28 +522,9 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in Host.s_Coroutines)
-            {
-                if (co.m_Owner == this && co.m_Stack.Count > 0 && co.m_Stack.ToArray()[co.m_Stack.Count - 1] == routine)
-                {
-                    co.m_Done = true;
-                }
-            }
-        }
-
-        public void StopAllCoroutines()
-        {
-            Host.StopCoroutines(this);
-        }
+        public void StopAllCoroutines() { Host.StopCoroutines(this); }
 
         public void Invoke(string methodName, float time)
-        {
-            InvokeRepeating(methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             MethodInfo m = Host.FindMethod(GetType(), methodName);
             if (m == null || m.GetParameters().Length > 0)
@@ -700,41 +532,21 @@ namespace UnityEngine
                 Debug.LogWarning("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called.");
                 return;
             }
-            Host.s_Invokes.Add(new Host.InvokeEntry { owner = this, name = methodName, method = m, time = Time.timeAsDouble + time, repeat = repeatRate });
+            Host.s_Invokes.Add(new Host.InvokeEntry { owner = this, name = methodName, method = m, time = Time.timeAsDouble + time });
         }
 
-        public void CancelInvoke()
-        {
-            Host.s_Invokes.RemoveAll(e => e.owner == this);
-        }
+        public void CancelInvoke() { Host.s_Invokes.RemoveAll(e => e.owner == this); }
 
-        public void CancelInvoke(string methodName)
-        {
-            Host.s_Invokes.RemoveAll(e => e.owner == this && e.name == methodName);
-        }
+        public void CancelInvoke(string methodName) { Host.s_Invokes.RemoveAll(e => e.owner == this && e.name == methodName); }
 
-        public bool IsInvoking()
-        {
-            return Host.s_Invokes.Exists(e => e.owner == this);
-        }
+        public bool IsInvoking(string methodName) { return Host.s_Invokes.Exists(e => e.owner == this && e.name == methodName); }
 
-        public bool IsInvoking(string methodName)
-        {
-            return Host.s_Invokes.Exists(e => e.owner == this && e.name == methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
+        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)CreateInstance(typeof(T));
-        }
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 
         public static ScriptableObject CreateInstance(Type type)
         {
@@ -749,40 +561,11 @@ namespace UnityEngine
     {
     }
 
-    public class CustomYieldInstruction : IEnumerator
-    {
-        public virtual bool keepWaiting { get { return false; } }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
-
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal float m_Seconds;
 
-        public WaitForSeconds(float seconds)
-        {
-            m_Seconds = seconds;
-        }
-    }
-
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal float m_Seconds;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            m_Seconds = time;
-        }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -809,10 +592,6 @@ namespace UnityEngine
             if (m_Wait is WaitForSeconds)
             {
                 return Time.timeAsDouble + 1e-5 >= m_WaitUntil;
-            }
-            if (m_Wait is WaitForSecondsRealtime)
-            {
-                return Time.unscaledTimeAsDouble + 1e-5 >= m_WaitUntil;
             }
             if (m_Wait is Coroutine c)
             {
@@ -852,10 +631,6 @@ namespace UnityEngine
                 if (y is WaitForSeconds ws)
                 {
                     m_WaitUntil = Time.timeAsDouble + ws.m_Seconds;
-                }
-                else if (y is WaitForSecondsRealtime wr)
-                {
-                    m_WaitUntil = Time.unscaledTimeAsDouble + wr.m_Seconds;
                 }
                 else if (y is IEnumerator nested)
                 {

@@ -11,44 +11,16 @@ namespace UnityEngine
         Static = 2
     }
 
-    public enum ForceMode2D
-    {
-        Force = 0,
-        Impulse = 1
-    }
-
-    [Flags]
-    public enum RigidbodyConstraints2D
-    {
-        None = 0,
-        FreezePositionX = 1,
-        FreezePositionY = 2,
-        FreezeRotation = 4,
-        FreezePosition = 3,
-        FreezeAll = 7
-    }
-
-    public enum CollisionDetectionMode2D
-    {
-        Discrete = 0,
-        Continuous = 1
-    }
-
     public class Rigidbody2D : Component
     {
         internal static readonly List<Rigidbody2D> s_All = new List<Rigidbody2D>();
 
         public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
         public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool simulated { get; set; } = true;
         public bool freezeRotation { get; set; }
-        public RigidbodyConstraints2D constraints { get; set; }
-        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
 
         public Vector2 linearVelocity
         {
@@ -74,46 +46,11 @@ namespace UnityEngine
             set { transform.rotation = Quaternion.Euler(0f, 0f, value); }
         }
 
-        public void MovePosition(Vector2 p)
-        {
-            position = p;
-        }
+        public void MovePosition(Vector2 p) { position = p; }
 
-        public void MoveRotation(float angle)
-        {
-            rotation = angle;
-        }
+        internal override void Register() { s_All.Add(this); }
 
-        public void AddForce(Vector2 force)
-        {
-            AddForce(force, ForceMode2D.Force);
-        }
-
-        public void AddForce(Vector2 force, ForceMode2D mode)
-        {
-            if (bodyType == RigidbodyType2D.Dynamic)
-            {
-                velocity += force / Math.Max(mass, 1e-4f) * (mode == ForceMode2D.Impulse ? 1f : Time.deltaTime);
-            }
-        }
-
-        public void Sleep()
-        {
-        }
-
-        public void WakeUp()
-        {
-        }
-
-        internal override void Register()
-        {
-            s_All.Add(this);
-        }
-
-        internal override void Unregister()
-        {
-            s_All.Remove(this);
-        }
+        internal override void Unregister() { s_All.Remove(this); }
     }
 
     public abstract class Collider2D : Behaviour
@@ -122,13 +59,8 @@ namespace UnityEngine
 
         public Vector2 offset { get; set; }
         public bool isTrigger { get; set; }
-        public bool usedByEffector { get; set; }
-        public float density { get; set; } = 1f;
 
-        public Rigidbody2D attachedRigidbody
-        {
-            get { return m_GameObject == null ? null : m_GameObject.GetComponentInParent<Rigidbody2D>(); }
-        }
+        public Rigidbody2D attachedRigidbody { get { return m_GameObject == null ? null : m_GameObject.GetComponentInParent<Rigidbody2D>(); } }
 
         internal Vector2 WorldCenter
         {
@@ -144,10 +76,7 @@ namespace UnityEngine
         internal abstract bool IsCircle { get; }
         internal abstract Vector2 HalfExtents { get; }
 
-        internal float WorldRadius
-        {
-            get { return HalfExtents.x; }
-        }
+        internal float WorldRadius { get { return HalfExtents.x; } }
 
         public Bounds bounds
         {
@@ -158,10 +87,7 @@ namespace UnityEngine
             }
         }
 
-        public bool OverlapPoint(Vector2 point)
-        {
-            return Physics2D.ShapeContains(this, point);
-        }
+        public bool OverlapPoint(Vector2 point) { return Physics2D.ShapeContains(this, point); }
 
         public Vector2 ClosestPoint(Vector2 position)
         {
@@ -176,25 +102,16 @@ namespace UnityEngine
             return new Vector2(Mathf.Clamp(position.x, c.x - h.x, c.x + h.x), Mathf.Clamp(position.y, c.y - h.y, c.y + h.y));
         }
 
-        public bool IsTouching(Collider2D collider)
-        {
-            return Physics2D.Overlaps(this, collider);
-        }
+        public bool IsTouching(Collider2D collider) { return Physics2D.Overlaps(this, collider); }
 
         public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results)
         {
             return Physics2D.OverlapCollider(this, contactFilter, results);
         }
 
-        internal override void Register()
-        {
-            s_All.Add(this);
-        }
+        internal override void Register() { s_All.Add(this); }
 
-        internal override void Unregister()
-        {
-            s_All.Remove(this);
-        }
+        internal override void Unregister() { s_All.Remove(this); }
     }
 
     public class BoxCollider2D : Collider2D
@@ -231,19 +148,11 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider2D : BoxCollider2D
-    {
-    }
-
     public struct ContactFilter2D
     {
         public bool useTriggers;
         public bool useLayerMask;
-        public bool useDepth;
-        public bool useNormalAngle;
         public LayerMask layerMask;
-        public float minDepth;
-        public float maxDepth;
 
         public ContactFilter2D NoFilter()
         {
@@ -258,20 +167,6 @@ namespace UnityEngine
             layerMask = mask;
             useLayerMask = true;
         }
-
-        public void ClearLayerMask()
-        {
-            useLayerMask = false;
-        }
-
-        public void SetDepth(float min, float max)
-        {
-            minDepth = min;
-            maxDepth = max;
-            useDepth = true;
-        }
-
-        public bool isFiltering { get { return !useTriggers || useLayerMask; } }
     }
 
     public struct RaycastHit2D
@@ -279,16 +174,11 @@ namespace UnityEngine
         public Collider2D collider { get; set; }
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
-        public Vector2 centroid { get; set; }
         public float distance { get; set; }
         public float fraction { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 
-        public static implicit operator bool(RaycastHit2D hit)
-        {
-            return hit.collider != null;
-        }
+        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static class Physics2D
@@ -329,10 +219,7 @@ namespace UnityEngine
             return r;
         }
 
-        private static List<Collider2D> Candidates(ContactFilter2D f)
-        {
-            return Candidates(f.useLayerMask ? (int)f.layerMask : -1, f.useTriggers);
-        }
+        private static List<Collider2D> Candidates(ContactFilter2D f) { return Candidates(f.useLayerMask ? (int)f.layerMask : -1, f.useTriggers); }
 
         internal static bool ShapeContains(Collider2D c, Vector2 p)
         {
@@ -394,20 +281,14 @@ namespace UnityEngine
             return n;
         }
 
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius)
-        {
-            return OverlapCircleAll(point, radius, AllLayers);
-        }
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, AllLayers); }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
         {
             return Candidates(layerMask, queriesHitTriggers).FindAll(c => CircleHits(c, point, radius)).ToArray();
         }
 
-        public static Collider2D OverlapCircle(Vector2 point, float radius)
-        {
-            return OverlapCircle(point, radius, AllLayers);
-        }
+        public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircle(point, radius, AllLayers); }
 
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask)
         {
@@ -425,31 +306,12 @@ namespace UnityEngine
             return Fill(Candidates(layerMask, queriesHitTriggers).FindAll(c => CircleHits(c, point, radius)), results);
         }
 
-        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, Collider2D[] results)
-        {
-            return Fill(Candidates(contactFilter).FindAll(c => CircleHits(c, point, radius)), results);
-        }
-
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle)
-        {
-            return OverlapBoxAll(point, size, angle, AllLayers);
-        }
+        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle) { return OverlapBoxAll(point, size, angle, AllLayers); }
 
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask)
         {
             Vector2 half = BoxHalf(size, angle);
             return Candidates(layerMask, queriesHitTriggers).FindAll(c => BoxHits(c, point, half)).ToArray();
-        }
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle)
-        {
-            return OverlapBox(point, size, angle, AllLayers);
-        }
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask)
-        {
-            Collider2D[] all = OverlapBoxAll(point, size, angle, layerMask);
-            return all.Length > 0 ? all[0] : null;
         }
 
         public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, Collider2D[] results)
@@ -458,25 +320,11 @@ namespace UnityEngine
             return Fill(Candidates(contactFilter).FindAll(c => BoxHits(c, point, half)), results);
         }
 
-        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask)
-        {
-            Vector2 half = BoxHalf(size, angle);
-            return Fill(Candidates(layerMask, queriesHitTriggers).FindAll(c => BoxHits(c, point, half)), results);
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point)
-        {
-            return OverlapPoint(point, AllLayers);
-        }
+        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, AllLayers); }
 
         public static Collider2D OverlapPoint(Vector2 point, int layerMask)
         {
             return Candidates(layerMask, queriesHitTriggers).Find(c => ShapeContains(c, point));
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask)
-        {
-            return Candidates(layerMask, queriesHitTriggers).FindAll(c => ShapeContains(c, point)).ToArray();
         }
 
         public static int OverlapCollider(Collider2D collider, ContactFilter2D contactFilter, Collider2D[] results)
@@ -529,11 +377,6 @@ namespace UnityEngine
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
-        }
-
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask)
-        {
-            return Raycast(start, end - start, (end - start).magnitude, layerMask);
         }
 
         private static bool RayHit(Collider2D c, Vector2 o, Vector2 d, out float t)
@@ -621,9 +464,13 @@ namespace UnityEngine
         {
             List<Collider2D> live = Candidates(AllLayers, true);
             Rigidbody2D[] bodies = new Rigidbody2D[live.Count];
+            Vector2[] centers = new Vector2[live.Count];
+            Vector2[] halves = new Vector2[live.Count];
             for (int i = 0; i < live.Count; i++)
             {
                 bodies[i] = live[i].attachedRigidbody;
+                centers[i] = live[i].WorldCenter;
+                halves[i] = live[i].HalfExtents;
             }
             HashSet<long> now = new HashSet<long>();
             List<KeyValuePair<int, int>> events = new List<KeyValuePair<int, int>>();
@@ -640,7 +487,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (Overlaps(a, b))
+                    if (Math.Abs(centers[i].x - centers[j].x) <= halves[i].x + halves[j].x && Math.Abs(centers[i].y - centers[j].y) <= halves[i].y + halves[j].y && Overlaps(a, b))
                     {
                         events.Add(new KeyValuePair<int, int>(i, j));
                     }

@@ -19,10 +19,7 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded { get { return m_Name != null && m_Name == SceneManager.s_Active; } }
         public string path { get { return "Assets/Scenes/" + name + ".unity"; } }
 
-        public bool IsValid()
-        {
-            return m_Name != null;
-        }
+        public bool IsValid() { return m_Name != null; }
 
         public static bool operator ==(Scene a, Scene b) { return a.m_Name == b.m_Name; }
         public static bool operator !=(Scene a, Scene b) { return a.m_Name != b.m_Name; }
@@ -65,10 +62,7 @@ namespace UnityEngine.SceneManagement
             UnityEngine.Host.s_PendingScene = sceneName;
         }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            LoadScene(sceneName);
-        }
+        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
 
         public static void LoadScene(int sceneBuildIndex)
         {
