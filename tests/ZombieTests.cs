@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Helpers shared by ZombieTests and WaveTests.</summary>
+public abstract class ZombieWaveTest : GameTest
+{
+    protected static ZombieManager Manager => Find<ZombieManager>();
+
+    protected static float Health(BaseZombie zombie) => zombie.GetHealthPercentage() * zombie.maxHealth;
+
+    protected static object Field(object target, string name)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null)
+            {
+                return f.GetValue(target);
+            }
+        }
+        throw new MissingFieldException(name);
+    }
+
+    /// <summary>Lets the game run in 0.1 s steps until the condition holds (at most the given seconds).</summary>
+    protected void WaitFor(Func<bool> condition, float seconds)
+    {
+        for (float t = 0f; t < seconds && !condition(); t += 0.1f)
+        {
+            Do("wait 0.1");
+        }
+        Assert.True(condition(), "timed out");
+    }
+
+    /// <summary>Like StartLevel, with the levels before it marked complete in the level select as the game does.</summary>
+    protected void StartUnlockedLevel(int level, params string[] plants)
+    {
+        Do("click StartButton", "wait 1");
+        for (int i = 0; i < level - 1; i++)
+        {
+            LevelManager.Instance.CompleteLevel(i, true);
+        }
+        Do("click Level" + level + "Button", "wait 2");
+        foreach (string plant in plants)
+        {
+            Do("click " + plant, "wait 0.5");
+        }
+        Do("wait 1", "click StartGameButton", "wait 2");
+    }
+
+    /// <summary>Kills every active zombie, as enough hits would.</summary>
+    protected static void KillAll()
+    {
+        foreach (BaseZombie zombie in Manager.GetAllActiveZombies())
+        {
+            zombie.TakeDamage(100000f);
+        }
+    }
+}
+
+public class ZombieTests : ZombieWaveTest
+{
+    private static float PlantHealth(BasePlant plant) => plant.GetHealthPercentage() * plant.maxHealth;
+
+    private BaseZombie Spawn(string type, int column, int row)
+    {
+        return Manager.SpawnZombie(type, new Vector3(column - 4, row - 2, 0f), Quaternion.identity, new Vector2Int(column, row));
+    }
+
+    // Job 23: the wave's zombie walks left, stops at the sunflower, bites it every second until it dies, then is pooled when killed.
+    [Fact]
+    public void ZombieWalksBitesAPlantEverySecondAndDiesIntoThePool()
+    {
+        Do("testmode on");
+        StartLevel(1, "Sunflower");
+        Do("click Sunflower", "press " + Cell(6, 2));
+        BasePlant sunflower = GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)).GetComponent<BasePlant>();
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 1, 10f);
+        BaseZombie zombie = Manager.GetAllActiveZombies()[0];
+        float startX = zombie.transform.position.x;
+        Do("wait 2");
+        Assert.True(zombie.transform.position.x < startX - 0.6f);
+        Assert.Equal(0f, zombie.transform.position.y, 2);
+
+        WaitFor(() => zombie.IsInState(BaseZombie.ZombieState.Attacking), 8f);
+        float stopX = zombie.transform.position.x;
+        Do("wait 2.5");
+        Assert.Equal(stopX, zombie.transform.position.x, 2);
+        Assert.Equal(60f, PlantHealth(sunflower), 1);
+        WaitFor(() => GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)) == null, 4f);
+        Do("wait 0.5");
+        Assert.True(zombie.IsInState(BaseZombie.ZombieState.Walking));
+
+        zombie.TakeDamage(100f);
+        Assert.False(zombie.IsAlive());
+        Do("wait 2");
+        Assert.False(zombie.gameObject.activeInHierarchy);
+        Assert.Empty(Manager.GetAllActiveZombies());
+    }
+
+    // A cone or bucket soaks the damage until it breaks; then the body takes the hits.
+    [Fact]
+    public void ConeAndBucketTakeDamageFirstAndBreak()
+    {
+        StartLevel(1, "Peashooter");
+        RoadConeZombie cone = (RoadConeZombie)Manager.SpawnZombieInRow("RoadConeZombie", 1);
+        cone.TakeDamage(50f);
+        Assert.Equal(100f, Health(cone), 1);
+        Assert.True(cone.HasArmor());
+        Assert.True(cone.GetRoadConeSpriteRenderer().enabled);
+        cone.TakeDamage(30f);
+        Assert.False(cone.HasArmor());
+        Assert.False(cone.GetRoadConeSpriteRenderer().enabled);
+        Assert.Equal(70f, Health(cone), 1);
+
+        BucketZombie bucket = (BucketZombie)Manager.SpawnZombieInRow("BucketZombie", 3);
+        bucket.TakeDamage(149f);
+        Assert.Equal(100f, Health(bucket), 1);
+        Assert.True(bucket.GetBucketSpriteRenderer().enabled);
+        bucket.TakeDamage(1f);
+        Assert.Equal(ArmorType.None, bucket.GetArmorType());
+        Assert.False(bucket.GetBucketSpriteRenderer().enabled);
+        Assert.Contains("播放音效: bucket_break", Log);
+        bucket.TakeDamage(20f);
+        Assert.Equal(79f, Health(bucket), 1);
+    }
+
+    // A zombie back from the pool is alive, whole, walking and hittable again.
+    [Fact]
+    public void PooledZombieComesBackReset()
+    {
+        StartLevel(1, "Peashooter");
+        BaseZombie zombie = Manager.SpawnZombieInRow("NormalZombie", 0);
+        zombie.ApplyFreeze(10f);
+        zombie.TakeDamage(100f);
+        Do("wait 2");
+        Assert.False(zombie.gameObject.activeInHierarchy);
+
+        BaseZombie again = Manager.SpawnZombieInRow("NormalZombie", 4);
+        Assert.Same(zombie, again);
+        Assert.True(again.IsAlive());
+        Assert.Equal(100f, Health(again), 1);
+        Assert.True(again.IsInState(BaseZombie.ZombieState.Walking));
+        Assert.True(again.GetComponent<Collider2D>().enabled);
+        Assert.Equal(4, again.GridPosition.y);
+        float x = again.transform.position.x;
+        Do("wait 1");
+        Assert.True(again.transform.position.x < x - 0.2f);
+    }
+
+    // Issue 6 slip 3: the pool gives its zombies the game's "Plants" layer without a missing-layer warning.
+    [Fact]
+    public void PoolCreatedZombiesUseThePlantsLayer()
+    {
+        StartLevel(1, "Peashooter");
+        Assert.DoesNotContain("未找到plant层", Log);
+        BaseZombie zombie = Manager.SpawnZombieInRow("NormalZombie", 2);
+        Assert.Equal(LayerMask.GetMask("Plants"), ((LayerMask)Field(zombie, "plantLayerMask")).value);
+    }
+
+    // Job 32: queries by row, cell and area; area damage, stun, slow and freeze hit only the zombies in range; clear all.
+    [Fact]
+    public void ManagerQueriesAndAreaEffects()
+    {
+        StartLevel(1, "Peashooter");
+        BaseZombie a = Spawn("NormalZombie", 8, 2);
+        BaseZombie b = Spawn("RoadConeZombie", 7, 2);
+        BaseZombie c = Spawn("NormalZombie", 8, 0);
+        ZombieManager manager = Manager;
+
+        Assert.Equal(new HashSet<BaseZombie> { a, b }, new HashSet<BaseZombie>(manager.GetZombiesInRow(2)));
+        Assert.Same(b, manager.GetZombieAt(new Vector2Int(7, 2)));
+        Assert.Null(manager.GetZombieAt(new Vector2Int(6, 2)));
+        Assert.Equal(new HashSet<BaseZombie> { a, b }, new HashSet<BaseZombie>(manager.GetZombiesInArea(new Vector2Int(8, 2), 1)));
+
+        manager.ApplyAreaDamage(new Vector2Int(8, 2), 0, 40f);
+        Assert.Equal(60f, Health(a), 1);
+        Assert.Equal(100f, Health(b), 1);
+        Assert.Equal(100f, Health(c), 1);
+
+        manager.ApplyAreaStun(new Vector2Int(8, 2), 0, 3f);
+        manager.ApplyAreaSlow(new Vector2Int(7, 2), 0, 3f);
+        manager.ApplyAreaFreeze(new Vector2Int(8, 0), 0, 3f);
+        Assert.True(a.IsInState(BaseZombie.ZombieState.Stunned));
+        Assert.True(b.IsInState(BaseZombie.ZombieState.Slowed));
+        Assert.Equal(0.5f, b.GetComponent<Animator>().speed, 2);
+        Assert.True(c.IsInState(BaseZombie.ZombieState.Frozen));
+
+        manager.ClearAllZombies();
+        Assert.Empty(manager.GetAllActiveZombies());
+        Assert.False(a.gameObject.activeInHierarchy || b.gameObject.activeInHierarchy || c.gameObject.activeInHierarchy);
+    }
+
+    // Stun, slow and freeze wear off after their duration; a frozen zombie ignores a slow.
+    [Fact]
+    public void StunSlowAndFreezeWearOff()
+    {
+        StartLevel(1, "Peashooter");
+        BaseZombie stunned = Spawn("NormalZombie", 8, 0);
+        BaseZombie slowed = Spawn("NormalZombie", 8, 1);
+        BaseZombie frozen = Spawn("NormalZombie", 8, 3);
+        stunned.ApplyStun(1f);
+        slowed.ApplySlow(1f, 0.3f);
+        frozen.ApplyFreeze(1f);
+        frozen.ApplySlow(5f);
+        Assert.True(frozen.IsInState(BaseZombie.ZombieState.Frozen));
+        float x = stunned.transform.position.x;
+        Do("wait 0.5");
+        Assert.Equal(x, stunned.transform.position.x, 3);
+
+        Do("wait 1");
+        foreach (BaseZombie zombie in new[] { stunned, slowed, frozen })
+        {
+            Assert.True(zombie.IsInState(BaseZombie.ZombieState.Walking));
+            Assert.Equal(1f, zombie.GetComponent<Animator>().speed, 2);
+        }
+    }
+
+    private static string CarState(BaseZombie boss) => Field(boss, "iceCarState").ToString();
+
+    // Job 24: in level 4's boss wave Dave dashes over a plant, drives left drifting up and down, halves damage while dashing and rages at half health.
+    [Fact]
+    public void BossCrushesDriftsHalvesDashDamageAndRages()
+    {
+        StartUnlockedLevel(4, "Peashooter");
+        Do("click Peashooter", "press " + Cell(6, 2));
+        Assert.NotNull(GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)));
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 3, 16f);
+        KillAll();
+        WaitFor(() => Manager.GetActiveZombiesOfType("DaveIceCarBoss").Count == 1, 16f);
+        BaseZombie boss = Manager.GetActiveZombiesOfType("DaveIceCarBoss")[0];
+        Assert.Equal(0f, boss.transform.position.y, 2);
+
+        WaitFor(() => GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)) == null, 0.8f); // crushed by the dash, not bitten
+        WaitFor(() => CarState(boss) == "Dashing", 3f);
+        float health = Health(boss);
+        boss.TakeDamage(1000f);
+        Assert.Equal(health - 500f, Health(boss), 0);
+        WaitFor(() => CarState(boss) == "Cooling", 2f);
+        health = Health(boss);
+        boss.TakeDamage(1000f);
+        Assert.Equal(health - 1000f, Health(boss), 0);
+
+        float x = boss.transform.position.x;
+        Do("wait 1.5");
+        Assert.True(boss.transform.position.x < x - 1f);
+        Assert.True(Mathf.Abs(boss.transform.position.y) > 0.05f);
+
+        Assert.False((bool)Field(boss, "hasTriggeredSpecialAttack"));
+        boss.TakeDamage(Health(boss) - boss.maxHealth / 2f);
+        Do("wait 0.1");
+        Assert.True((bool)Field(boss, "hasTriggeredSpecialAttack"));
+        Assert.Equal(5f, (float)Field(boss, "dashCooldown"), 2);
+        Assert.Contains("播放音效: boss_rage", Log);
+    }
+
+    // At the left edge the boss backs up, waits its pause out, then drives on (placed below the house so the game goes on).
+    [Fact]
+    public void BossReversesAtTheLeftEdgeAndPauses()
+    {
+        StartLevel(1, "Peashooter");
+        BaseZombie boss = Manager.SpawnZombie("DaveIceCarBoss", new Vector3(-8.2f, -4f, 0f), Quaternion.identity, new Vector2Int(0, 0));
+        Do("wait 1");
+        Assert.Equal("Paused", CarState(boss));
+        Assert.Equal(-6.2f, boss.transform.position.x, 1);
+        Do("wait 3.5");
+        Assert.Equal(-6.2f, boss.transform.position.x, 1);
+        Do("wait 1.5");
+        Assert.True(boss.transform.position.x < -6.5f);
+    }
+}
