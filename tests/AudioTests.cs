@@ -1,0 +1,102 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class AudioTests : GameTest
+{
+    private static AudioManager Audio => AudioManager.Instance;
+
+    private static AudioSource MusicSource()
+    {
+        FieldInfo field = typeof(AudioManager).GetField("musicSource", BindingFlags.NonPublic | BindingFlags.Instance);
+        return (AudioSource)field.GetValue(Audio);
+    }
+
+    // volumes of the sources playing the clip, loudest first
+    private static float[] PlayingVolumes(string clip)
+    {
+        return Audio.GetComponents<AudioSource>()
+            .Where(s => s.isPlaying && s.clip != null && s.clip.name == clip)
+            .Select(s => s.volume).OrderByDescending(v => v).ToArray();
+    }
+
+    // Job 29: entering GameScene cross-fades to its mapped music; one AudioManager survives the scenes
+    [Fact]
+    public void SceneMusicCrossFadesByTheMap()
+    {
+        Do("click StartButton", "wait 1");
+        Assert.Equal("MainTheme", Audio.GetCurrentMusicName());
+        Do("click Level1Button", "wait 0.5");
+        AudioSource music = MusicSource();
+        Assert.Equal("MainTheme", music.clip.name);
+        Assert.InRange(music.volume, 0.5f, 0.8f);
+        float[] incoming = PlayingVolumes("Chooseyourseeds");
+        Assert.Single(incoming);
+        Assert.InRange(incoming[0], 0.2f, 0.5f);
+
+        Do("wait 1.5");
+        Assert.Equal("Chooseyourseeds", Audio.GetCurrentMusicName());
+        Assert.True(Audio.IsMusicPlaying());
+        Assert.Equal(1f, music.volume, 3);
+        Assert.Single(PlayingVolumes("Chooseyourseeds"));
+        Assert.Single(Object.FindObjectsOfType<AudioManager>());
+        Assert.Equal("MainTheme", AudioPresets.SceneMusicMapping.GetMusicForScene("NoSuchScene"));
+    }
+
+    // A sound repeated within its cooldown plays at most 3 times, each quieter; after the cooldown it is fresh
+    [Fact]
+    public void RepeatedSoundIsLimitedAndQuieter()
+    {
+        for (int i = 0; i < 5; i++)
+        {
+            Audio.PlaySFX("tap");
+        }
+        float[] volumes = PlayingVolumes("tap");
+        Assert.Equal(3, volumes.Length);
+        Assert.Equal(1f, volumes[0], 3);
+        Assert.Equal(0.7f, volumes[1], 3);
+        Assert.Equal(0.49f, volumes[2], 3);
+
+        Do("wait 0.5");
+        Assert.Empty(PlayingVolumes("tap"));
+        Audio.PlaySFX("tap");
+        Assert.Equal(new[] { 1f }, PlayingVolumes("tap"));
+    }
+
+    // Unknown sound or music names warn and play nothing
+    [Fact]
+    public void UnknownNamesWarn()
+    {
+        Audio.PlaySFX("nosuchsound");
+        Audio.PlayMusic("NoSuchMusic", 1f);
+        Assert.Contains("未找到音效: nosuchsound", Log);
+        Assert.Contains("未找到音乐: NoSuchMusic", Log);
+        Assert.Equal("MainTheme", Audio.GetCurrentMusicName());
+        Assert.Equal(6, Audio.GetComponents<AudioSource>().Length);
+    }
+
+    // Volumes are clamped; a muted category stays silent until unmuted, then takes the stored volume
+    [Fact]
+    public void VolumesAndMutes()
+    {
+        AudioSource music = MusicSource();
+        Audio.SetMusicVolume(1.5f);
+        Assert.Equal(1f, Audio.GetMusicVolume());
+        Audio.ToggleMusicMute();
+        Audio.SetMusicVolume(0.5f);
+        Assert.Equal(0f, music.volume);
+        Audio.ToggleMusicMute();
+        Assert.Equal(0.5f, music.volume, 3);
+
+        Audio.SetSFXVolume(0.6f);
+        Audio.ToggleSFXMute();
+        Audio.PlaySFX("tap");
+        Audio.PlaySFX("tap");
+        Assert.Equal(new[] { 0f, 0f }, PlayingVolumes("tap"));
+        Audio.ToggleSFXMute();
+        Assert.Equal(new[] { 0.6f, 0.6f }, PlayingVolumes("tap"));
+        Audio.SetSFXVolume(-1f);
+        Assert.Equal(0f, Audio.GetSFXVolume());
+    }
+}
