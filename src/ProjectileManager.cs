@@ -95,14 +95,7 @@ public class ProjectileManager : MonoBehaviour
             return null;
         }
 
-        // 跳过已被销毁的池中对象
         Projectile projectile = pool.Get();
-        int attempts = 0;
-        while (projectile == null && attempts < 100)
-        {
-            projectile = pool.Get();
-            attempts++;
-        }
         if (projectile == null)
         {
             return null;
