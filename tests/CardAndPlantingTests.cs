@@ -10,8 +10,6 @@ public class CardAndPlantingTests : GameTest
 
     private static SunlightManager Sun => Find<SunlightManager>();
 
-    private static GameObject PlantAt(int column, int row) => GridManager.Instance.GetPlantAt(new Vector2Int(column, row));
-
     private static List<string> Names<T>(System.Func<T, string> name) where T : Object
     {
         return Object.FindObjectsOfType<T>().Select(name).OrderBy(n => n).ToList();

@@ -55,6 +55,22 @@ public abstract class GameTest : IDisposable
 
     protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
+    protected static GameObject PlantAt(int column, int row) => GridManager.Instance.GetPlantAt(new Vector2Int(column, row));
+
+    protected static float Hp(BaseZombie zombie) => zombie.GetHealthPercentage() * zombie.maxHealth;
+
+    protected static float Hp(BasePlant plant) => plant.GetHealthPercentage() * plant.maxHealth;
+
+    /// <summary>Lets the game run until the condition holds or the seconds are up.</summary>
+    protected bool WaitUntil(Func<bool> condition, float seconds)
+    {
+        for (float t = 0f; t < seconds && !condition(); t += 0.05f)
+        {
+            Do("wait 0.05");
+        }
+        return condition();
+    }
+
     public void Dispose()
     {
         Host.Reset();

@@ -53,8 +53,8 @@ public class PlantTests : PlantJobTest
         Plant<ChainCherryBomb>("ChainCherryBomb", 5, 0);
         BaseZombie zombie = Zombie(1.5f, 1);
         Do("wait 2.5");
-        Assert.NotNull(At(5, 0));
-        Assert.True(WaitUntil(() => At(5, 0) == null, 1f));
+        Assert.NotNull(PlantAt(5, 0));
+        Assert.True(WaitUntil(() => PlantAt(5, 0) == null, 1f));
         Assert.True(Hp(zombie) <= 40f);
         Do("wait 0.2");
         Assert.True(Peas("Default").Count >= 20);
@@ -69,10 +69,10 @@ public class PlantTests : PlantJobTest
         BaseZombie zapped = Zombie(2.5f, 0);
         Do("wait 1");
         Assert.InRange(Hp(zapped), 90f, 98f);
-        Assert.NotNull(At(4, 0));
+        Assert.NotNull(PlantAt(4, 0));
         BaseZombie stepping = Zombie(0f, 0);
         Do("wait 0.3");
-        Assert.Null(At(4, 0));
+        Assert.Null(PlantAt(4, 0));
         Assert.False(stepping.IsAlive());
     }
 
@@ -92,7 +92,7 @@ public class PlantTests : PlantJobTest
             Do("wait 0.016");
         }
         Assert.True(log == null);
-        Assert.Null(At(0, 0));
+        Assert.Null(PlantAt(0, 0));
         Assert.True(farthest >= 10.5f, "the log stopped at x=" + farthest);
         Assert.True(Hp(zombie) < 100f);
         Assert.True(pushed > 1.5f);
@@ -127,7 +127,7 @@ public class PlantTests : PlantJobTest
         Assert.Equal(BasePlant.PlantState.Normal, plant.GetCurrentState());
         Assert.True(WaitUntil(() => Hp(plant) < 41f, 1.5f));
         Assert.Equal(BasePlant.PlantState.Damaged, plant.GetCurrentState());
-        Assert.True(WaitUntil(() => At(3, 0) == null, 2.5f));
+        Assert.True(WaitUntil(() => PlantAt(3, 0) == null, 2.5f));
         Assert.True(plant == null);
         Assert.Empty(PlantManager.Instance.GetAllActivePlants());
     }
@@ -151,7 +151,7 @@ public class PlantTests : PlantJobTest
         plant.Heal(50f);
         Assert.Equal(1, deaths);
         Assert.Equal(0f, Hp(plant), 3);
-        Assert.Null(At(3, 0));
+        Assert.Null(PlantAt(3, 0));
     }
 
     // A hit cuts the chain cherry bomb's fuse to 0.5 s and sets the lightning mine off at once.
@@ -164,9 +164,9 @@ public class PlantTests : PlantJobTest
         bomb.TakeDamage(1f);
         mine.TakeDamage(1f);
         Do("wait 0.1");
-        Assert.Null(At(1, 4));
-        Assert.NotNull(At(1, 0));
+        Assert.Null(PlantAt(1, 4));
+        Assert.NotNull(PlantAt(1, 0));
         Do("wait 0.5");
-        Assert.Null(At(1, 0));
+        Assert.Null(PlantAt(1, 0));
     }
 }

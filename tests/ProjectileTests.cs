@@ -33,7 +33,7 @@ public class ProjectileTests : PlantJobTest
         SpriteRenderer sprite = zombie.GetComponent<SpriteRenderer>();
         Assert.True(WaitUntil(() => zombie.IsInState(BaseZombie.ZombieState.Slowed), 2f));
         Do("key Q", "press " + Cell(1, 0));
-        Assert.Null(At(1, 0));
+        Assert.Null(PlantAt(1, 0));
         Assert.Equal(90f, Hp(zombie), 3);
         Assert.Equal(0.5f, zombie.GetComponent<Animator>().speed);
         Assert.True(sprite.color.r < 0.9f && sprite.color.b > 0.9f);

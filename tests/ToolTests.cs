@@ -5,8 +5,6 @@ using Xunit;
 
 public class ToolTests : GameTest
 {
-    private static GameObject PlantAt(int column, int row) => GridManager.Instance.GetPlantAt(new Vector2Int(column, row));
-
     private static bool Shown(string name) => GameObject.Find(name) != null;
 
     // Test mode, Level 1: a Sunflower at (2,2) and a Peashooter at (4,2), all 150 sun spent.

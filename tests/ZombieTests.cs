@@ -9,8 +9,6 @@ public abstract class ZombieWaveTest : GameTest
 {
     protected static ZombieManager Manager => Find<ZombieManager>();
 
-    protected static float Health(BaseZombie zombie) => zombie.GetHealthPercentage() * zombie.maxHealth;
-
     protected static object Field(object target, string name)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
@@ -27,11 +25,7 @@ public abstract class ZombieWaveTest : GameTest
     /// <summary>Lets the game run in 0.1 s steps until the condition holds (at most the given seconds).</summary>
     protected void WaitFor(Func<bool> condition, float seconds)
     {
-        for (float t = 0f; t < seconds && !condition(); t += 0.1f)
-        {
-            Do("wait 0.1");
-        }
-        Assert.True(condition(), "timed out");
+        Assert.True(WaitUntil(condition, seconds), "timed out");
     }
 
     /// <summary>Like StartLevel, with the levels before it marked complete in the level select as the game does.</summary>
@@ -62,8 +56,6 @@ public abstract class ZombieWaveTest : GameTest
 
 public class ZombieTests : ZombieWaveTest
 {
-    private static float PlantHealth(BasePlant plant) => plant.GetHealthPercentage() * plant.maxHealth;
-
     private BaseZombie Spawn(string type, int column, int row)
     {
         return Manager.SpawnZombie(type, new Vector3(column - 4, row - 2, 0f), Quaternion.identity, new Vector2Int(column, row));
@@ -88,7 +80,7 @@ public class ZombieTests : ZombieWaveTest
         float stopX = zombie.transform.position.x;
         Do("wait 2.5");
         Assert.Equal(stopX, zombie.transform.position.x, 2);
-        Assert.Equal(60f, PlantHealth(sunflower), 1);
+        Assert.Equal(60f, Hp(sunflower), 1);
         WaitFor(() => GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)) == null, 4f);
         Do("wait 0.5");
         Assert.True(zombie.IsInState(BaseZombie.ZombieState.Walking));
@@ -107,24 +99,24 @@ public class ZombieTests : ZombieWaveTest
         StartLevel(1, "Peashooter");
         RoadConeZombie cone = (RoadConeZombie)Manager.SpawnZombieInRow("RoadConeZombie", 1);
         cone.TakeDamage(50f);
-        Assert.Equal(100f, Health(cone), 1);
+        Assert.Equal(100f, Hp(cone), 1);
         Assert.True(cone.HasArmor());
         Assert.True(cone.GetRoadConeSpriteRenderer().enabled);
         cone.TakeDamage(30f);
         Assert.False(cone.HasArmor());
         Assert.False(cone.GetRoadConeSpriteRenderer().enabled);
-        Assert.Equal(70f, Health(cone), 1);
+        Assert.Equal(70f, Hp(cone), 1);
 
         BucketZombie bucket = (BucketZombie)Manager.SpawnZombieInRow("BucketZombie", 3);
         bucket.TakeDamage(149f);
-        Assert.Equal(100f, Health(bucket), 1);
+        Assert.Equal(100f, Hp(bucket), 1);
         Assert.True(bucket.GetBucketSpriteRenderer().enabled);
         bucket.TakeDamage(1f);
         Assert.Equal(ArmorType.None, bucket.GetArmorType());
         Assert.False(bucket.GetBucketSpriteRenderer().enabled);
         Assert.Contains("播放音效: bucket_break", Log);
         bucket.TakeDamage(20f);
-        Assert.Equal(79f, Health(bucket), 1);
+        Assert.Equal(79f, Hp(bucket), 1);
     }
 
     // A zombie back from the pool is alive, whole, walking and hittable again.
@@ -141,7 +133,7 @@ public class ZombieTests : ZombieWaveTest
         BaseZombie again = Manager.SpawnZombieInRow("NormalZombie", 4);
         Assert.Same(zombie, again);
         Assert.True(again.IsAlive());
-        Assert.Equal(100f, Health(again), 1);
+        Assert.Equal(100f, Hp(again), 1);
         Assert.True(again.IsInState(BaseZombie.ZombieState.Walking));
         Assert.True(again.GetComponent<Collider2D>().enabled);
         Assert.Equal(4, again.GridPosition.y);
@@ -176,9 +168,9 @@ public class ZombieTests : ZombieWaveTest
         Assert.Equal(new HashSet<BaseZombie> { a, b }, new HashSet<BaseZombie>(manager.GetZombiesInArea(new Vector2Int(8, 2), 1)));
 
         manager.ApplyAreaDamage(new Vector2Int(8, 2), 0, 40f);
-        Assert.Equal(60f, Health(a), 1);
-        Assert.Equal(100f, Health(b), 1);
-        Assert.Equal(100f, Health(c), 1);
+        Assert.Equal(60f, Hp(a), 1);
+        Assert.Equal(100f, Hp(b), 1);
+        Assert.Equal(100f, Hp(c), 1);
 
         manager.ApplyAreaStun(new Vector2Int(8, 2), 0, 3f);
         manager.ApplyAreaSlow(new Vector2Int(7, 2), 0, 3f);
@@ -235,13 +227,13 @@ public class ZombieTests : ZombieWaveTest
 
         WaitFor(() => GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)) == null, 0.8f); // crushed by the dash, not bitten
         WaitFor(() => CarState(boss) == "Dashing", 3f);
-        float health = Health(boss);
+        float health = Hp(boss);
         boss.TakeDamage(1000f);
-        Assert.Equal(health - 500f, Health(boss), 0);
+        Assert.Equal(health - 500f, Hp(boss), 0);
         WaitFor(() => CarState(boss) == "Cooling", 2f);
-        health = Health(boss);
+        health = Hp(boss);
         boss.TakeDamage(1000f);
-        Assert.Equal(health - 1000f, Health(boss), 0);
+        Assert.Equal(health - 1000f, Hp(boss), 0);
 
         float x = boss.transform.position.x;
         Do("wait 1.5");
@@ -249,7 +241,7 @@ public class ZombieTests : ZombieWaveTest
         Assert.True(Mathf.Abs(boss.transform.position.y) > 0.05f);
 
         Assert.False((bool)Field(boss, "hasTriggeredSpecialAttack"));
-        boss.TakeDamage(Health(boss) - boss.maxHealth / 2f);
+        boss.TakeDamage(Hp(boss) - boss.maxHealth / 2f);
         Do("wait 0.1");
         Assert.True((bool)Field(boss, "hasTriggeredSpecialAttack"));
         Assert.Equal(5f, (float)Field(boss, "dashCooldown"), 2);
