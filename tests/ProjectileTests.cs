@@ -8,13 +8,14 @@ public class ProjectileTests : PlantJobTest
     [Fact]
     public void ShooterHitsTheZombieAheadAndShotgunFans()
     {
-        Begin("Peashooter");
-        ShooterPlant shooter = Plant<ShooterPlant>("Peashooter", 1, 0);
+        Begin("Peashooter", "Threepeater");
+        Plant<ShooterPlant>("Peashooter", 1, 0);
         BaseZombie zombie = Zombie(3f, 0);
         Assert.True(WaitUntil(() => Hp(zombie) < 100f, 2f));
         Assert.Equal(90f, Hp(zombie), 3);
 
-        shooter.SetShotgunMode(true);
+        Do("key Q", "press " + Cell(1, 0), "wait 1");
+        ShooterPlant shooter = Plant<ShooterPlant>("Threepeater", 1, 0);
         Assert.True(WaitUntil(() => Peas("Default").Count == 3, 2f));
         Do("wait 0.2");
         List<Projectile> fan = Peas("Default");
