@@ -59,12 +59,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onKill = action;
-            return t;
-        }
-
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
         {
             t.independentUpdate = isIndependentUpdate;
@@ -153,7 +147,7 @@ namespace DG.Tweening
             {
                 t.CompleteNow();
             }
-            t.KillInternal(true);
+            t.KillInternal();
         }
 
         public static void Complete(this Tween t)

@@ -27,7 +27,6 @@ namespace DG.Tweening
         public object target;
         public object id;
         public TweenCallback onComplete;
-        public TweenCallback onKill;
 
         internal bool alive = true;
         internal bool playing = true;
@@ -129,11 +128,11 @@ namespace DG.Tweening
             TweenManager.SafeInvoke(onComplete);
             if (autoKill && alive)
             {
-                KillInternal(true);
+                KillInternal();
             }
         }
 
-        internal void KillInternal(bool withCallbacks)
+        internal void KillInternal()
         {
             if (!alive)
             {
@@ -141,10 +140,6 @@ namespace DG.Tweening
             }
             Despawn();
             TweenManager.Remove(this);
-            if (withCallbacks)
-            {
-                TweenManager.SafeInvoke(onKill);
-            }
         }
 
         internal virtual void Despawn()
@@ -379,7 +374,7 @@ namespace DG.Tweening
                 }
                 if (t.TargetDestroyed())
                 {
-                    t.KillInternal(false);
+                    t.KillInternal();
                     continue;
                 }
                 try
@@ -388,7 +383,7 @@ namespace DG.Tweening
                 }
                 catch (Exception)
                 {
-                    t.KillInternal(false);
+                    t.KillInternal();
                 }
             }
         }
