@@ -175,7 +175,7 @@ public class AudioManager : MonoBehaviour
             // enumerating it would throw.
             foreach (var key in new List<string>(sfxCooldowns.Keys))
             {
-                sfxCooldowns[key] -= Time.deltaTime;
+                sfxCooldowns[key] -= Time.unscaledDeltaTime;
                 if (sfxCooldowns[key] <= 0f)
                 {
                     keysToRemove.Add(key);

@@ -290,6 +290,12 @@ public class BaseZombie : MonoBehaviour, IZombie
     // 行走状态更新
     protected virtual void UpdateWalking()
     {
+        // 更新网格位置
+        if (GridManager.Instance != null)
+        {
+            SetGridPosition(GridManager.Instance.WorldToGridPosition(transform.position));
+        }
+        
         // 检查前方是否有植物
         CheckForPlantInFront();
     }
@@ -884,8 +890,8 @@ public class BaseZombie : MonoBehaviour, IZombie
         // 根据防具类型设置最大防御值
         if (type == ArmorType.None)
         {
-            // Pooled reuse does not restore armor. ResetZombieState never touches armor, so
-            // subclasses set it in Awake, which runs only once.
+            // Armoured subclasses set their type in Awake and again in ResetZombieState, so
+            // pooled reuse restores full armor.
             hasArmor = false;
             currentArmorHealth = 0;
         }

@@ -41,6 +41,15 @@ public class BucketZombie : NormalZombie
     }
     
     /// <summary>
+    /// 从对象池重用时恢复完整防具
+    /// </summary>
+    protected override void ResetZombieState()
+    {
+        base.ResetZombieState();
+        SetArmorType(ArmorType.Bucket);
+    }
+    
+    /// <summary>
     /// 确保所有精灵已被正确分配
     /// </summary>
     private void EnsureSpritesAssigned()

@@ -355,6 +355,17 @@ public class CardManager : MonoBehaviour
             }
         }
         
+        // 读取已保存的解锁植物，跳过未知名称
+        foreach (string savedPlant in PlayerPrefs.GetString("UnlockedPlants", "").Split(','))
+        {
+            PlantCardData savedCard;
+            if (plantCardDict.TryGetValue(savedPlant, out savedCard) && !availablePlantCards.Contains(savedCard))
+            {
+                availablePlantCards.Add(savedCard);
+                Debug.Log($"读取已保存的解锁植物: {savedPlant}");
+            }
+        }
+        
         // 确保至少有一个植物可用
         if (availablePlantCards.Count == 0 && implementedPlants.Count > 0)
         {

@@ -44,6 +44,15 @@ public class RoadConeZombie : NormalZombie
     }
     
     /// <summary>
+    /// 从对象池重用时恢复完整防具
+    /// </summary>
+    protected override void ResetZombieState()
+    {
+        base.ResetZombieState();
+        SetArmorType(ArmorType.RoadCone);
+    }
+    
+    /// <summary>
     /// 确保精灵都已经设置
     /// </summary>
     private void EnsureSpritesAssigned()

@@ -64,6 +64,20 @@ public class AudioTests : GameTest
         Assert.Equal(new[] { 1f }, PlayingVolumes("tap"));
     }
 
+    // Jobs 28 and 29: the sound cooldown runs on real time, so slider sounds play on in the pause menu
+    [Fact]
+    public void PausedSoundsKeepPlaying()
+    {
+        StartLevel(1, "Peashooter");
+        Do("click MenuButton");
+        ClearLog();
+        foreach (string speed in new[] { "2", "1", "2", "3" })
+        {
+            Do("slide SpeedSlider " + speed, "wait 1");
+        }
+        Assert.Equal(4, Log.Split("播放音效: tap2").Length - 1);
+    }
+
     // Unknown sound or music names warn and play nothing
     [Fact]
     public void UnknownNamesWarn()

@@ -197,7 +197,7 @@ public class MenuAndLevelTests : GameTest
         Assert.Equal(1, custom.EstimateDifficulty());   // under 10 zombies
     }
 
-    // Job 31: UnlockPlant adds the card and saves "UnlockedPlants"; an unknown name warns
+    // Job 31: UnlockPlant adds the card and saves "UnlockedPlants", which the next GameScene reads back; unknown names warn or are skipped
     [Fact]
     public void UnlockPlantAddsCardAndSaves()
     {
@@ -210,6 +210,12 @@ public class MenuAndLevelTests : GameTest
         cards.UnlockPlant("NoSuchPlant");
         Assert.Contains("找不到植物 NoSuchPlant", Log);
         Assert.Equal(count, cards.GetAllAvailablePlantCards().Count);
+
+        PlayerPrefs.SetString("UnlockedPlants", "SnowPea,NoSuchPlant");
+        Do("click MenuButton", "click RestartButton", "wait 1");
+        Assert.NotSame(cards, CardManager.Instance);
+        Assert.Equal(count, CardManager.Instance.GetAllAvailablePlantCards().Count);
+        Assert.NotNull(Commands.FindButton("SnowPea"));
     }
 
     // LevelManager: missing and locked levels are refused; progress never goes back or past the last level

@@ -142,6 +142,41 @@ public class ZombieTests : ZombieWaveTest
         Assert.True(again.transform.position.x < x - 0.2f);
     }
 
+    // Issue 10: a cone or bucket zombie back from the pool wears full armour again
+    [Fact]
+    public void PooledConeAndBucketComeBackArmoured()
+    {
+        StartLevel(1, "Peashooter");
+        RoadConeZombie cone = (RoadConeZombie)Manager.SpawnZombieInRow("RoadConeZombie", 0);
+        BucketZombie bucket = (BucketZombie)Manager.SpawnZombieInRow("BucketZombie", 1);
+        cone.TakeDamage(75f);
+        bucket.TakeDamage(150f);
+        cone.TakeDamage(100f);
+        bucket.TakeDamage(100f);
+        Do("wait 2");
+
+        Assert.Same(cone, Manager.SpawnZombieInRow("RoadConeZombie", 3));
+        Assert.Same(bucket, Manager.SpawnZombieInRow("BucketZombie", 4));
+        Assert.Equal(1f, cone.GetArmorHealthPercentage());
+        Assert.Equal(1f, bucket.GetArmorHealthPercentage());
+        Assert.True(cone.GetRoadConeSpriteRenderer().enabled);
+        Assert.True(bucket.GetBucketSpriteRenderer().enabled);
+    }
+
+    // Issue 10: a walking zombie is found, and hit by area effects, in the cell it has walked to
+    [Fact]
+    public void WalkingZombieIsFoundWhereItIs()
+    {
+        StartLevel(1, "Peashooter");
+        BaseZombie zombie = Spawn("NormalZombie", 7, 0);
+        WaitFor(() => zombie.transform.position.x < 1.2f, 20f);
+        Assert.Same(zombie, Manager.GetZombieAt(new Vector2Int(5, 0)));
+        Manager.ApplyAreaFreeze(new Vector2Int(7, 0), 0, 3f);
+        Assert.False(zombie.IsInState(BaseZombie.ZombieState.Frozen));
+        Manager.ApplyAreaFreeze(new Vector2Int(5, 0), 0, 3f);
+        Assert.True(zombie.IsInState(BaseZombie.ZombieState.Frozen));
+    }
+
     // Issue 6 slip 3: the pool gives its zombies the game's "Plants" layer without a missing-layer warning.
     [Fact]
     public void PoolCreatedZombiesUseThePlantsLayer()
