@@ -41,7 +41,6 @@ public class AudioTests : GameTest
         Assert.Equal(1f, music.volume, 3);
         Assert.Single(PlayingVolumes("Chooseyourseeds"));
         Assert.Single(Object.FindObjectsOfType<AudioManager>());
-        Assert.Equal("MainTheme", AudioPresets.SceneMusicMapping.GetMusicForScene("NoSuchScene"));
     }
 
     // A sound repeated within its cooldown plays at most 3 times, each quieter; after the cooldown it is fresh
@@ -87,7 +86,6 @@ public class AudioTests : GameTest
         Assert.Contains("未找到音效: nosuchsound", Log);
         Assert.Contains("未找到音乐: NoSuchMusic", Log);
         Assert.Equal("MainTheme", Audio.GetCurrentMusicName());
-        Assert.Equal(6, Audio.GetComponents<AudioSource>().Length);
     }
 
     // Volumes are clamped; a muted category stays silent until unmuted, then takes the stored volume

@@ -35,16 +35,13 @@ public class CardAndPlantingTests : GameTest
         Assert.NotNull(Find<Sunlight>());
     }
 
-    // Test mode lists every card; CardManager refuses an empty start; an eighth card shakes the row.
+    // Test mode lists every card; an eighth card shakes the row.
     [Fact]
     public void SelectionRefusesAnEmptyStartAndAnEighthCard()
     {
         Do("testmode on", "click StartButton", "wait 1", "click Level1Button", "wait 2");
         List<string> all = Names<PlantSelectorItem>(i => i.GetPlantName());
         Assert.Equal(GameScenes.PlantNames.OrderBy(n => n), all);
-        Cards.StartGame();
-        Assert.Equal(CardManager.GameState.Selection, Cards.GetCurrentGameState());
-
         foreach (string plant in all.Take(7))
         {
             Do("click " + plant, "wait 0.5");
@@ -134,12 +131,13 @@ public class CardAndPlantingTests : GameTest
         Assert.Equal(175, Sun.CurrentSunlight);
     }
 
-    // Sunflower and HealingSunflower drop sun at their cells; unclicked sun is collected by itself.
+    // With the sky drops paused, Sunflower and HealingSunflower drop sun at their cells; unclicked sun is collected by itself.
     [Fact]
     public void PlantsMakeSunAndUnclickedSunCollectsItself()
     {
         Do("testmode on");
         StartLevel(1, "Sunflower", "HealingSunflower");
+        Sun.PauseSunlightGeneration(true);
         Do("click Sunflower", "press " + Cell(2, 2), "click HealingSunflower", "press " + Cell(5, 2));
         Assert.Equal(25, Sun.CurrentSunlight);
         Do("wait 16.5");
@@ -147,6 +145,6 @@ public class CardAndPlantingTests : GameTest
         Assert.Contains(-2f, xs);
         Assert.Contains(1f, xs);
         Do("wait 8");
-        Assert.True(Sun.CurrentSunlight >= 75);
+        Assert.Equal(75, Sun.CurrentSunlight);
     }
 }

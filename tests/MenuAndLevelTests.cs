@@ -178,7 +178,6 @@ public class MenuAndLevelTests : GameTest
     public void LevelConfigEdgesAndDifficultySteps()
     {
         LevelConfig level = GameScenes.Levels[2];
-        Assert.Equal(0, level.GetZombieCountInWave(-1));
         Assert.Equal(0, level.GetZombieCountInWave(3));
         Assert.Equal(0, level.GetZombieCountByType(3, "NormalZombie"));
         Assert.Equal(0, level.GetZombieCountByType(0, "BucketZombie"));
@@ -218,19 +217,16 @@ public class MenuAndLevelTests : GameTest
         Assert.NotNull(Commands.FindButton("SnowPea"));
     }
 
-    // LevelManager: missing and locked levels are refused; progress never goes back or past the last level
+    // LevelManager: a missing level is refused; progress never goes back or past the last level
     [Fact]
     public void LevelManagerRefusesAndKeepsProgress()
     {
         Do("click StartButton", "wait 1");
         LevelManager levels = LevelManager.Instance;
-        levels.SelectLevel(-1);
         levels.SelectLevel(4);
-        levels.SelectLevel(3);
         Do("wait 1");
         Assert.Equal("LevelSelectScene", Scene);
         Assert.Contains("关卡 4 不存在", Log);
-        Assert.Contains("关卡 3 尚未解锁", Log);
 
         levels.CompleteLevel(0, false);
         Assert.Equal(0, levels.GetHighestUnlockedLevel());

@@ -13,6 +13,8 @@ public class ProjectileTests : PlantJobTest
         BaseZombie zombie = Zombie(3f, 0);
         Assert.True(WaitUntil(() => Hp(zombie) < 100f, 2f));
         Assert.Equal(90f, Hp(zombie), 3);
+        Assert.Contains("正在播放子弹击中音效: thud", Log);
+        Assert.DoesNotContain("未设置击中音效名称", Log);
 
         Do("key Q", "press " + Cell(1, 0), "wait 1");
         ShooterPlant shooter = Plant<ShooterPlant>("Threepeater", 1, 0);

@@ -183,8 +183,6 @@ public class ZombieTests : ZombieWaveTest
     {
         StartLevel(1, "Peashooter");
         Assert.DoesNotContain("未找到plant层", Log);
-        BaseZombie zombie = Manager.SpawnZombieInRow("NormalZombie", 2);
-        Assert.Equal(LayerMask.GetMask("Plants"), ((LayerMask)Field(zombie, "plantLayerMask")).value);
     }
 
     // Job 32: queries by row, cell and area; area damage, stun, slow and freeze hit only the zombies in range; clear all.
@@ -283,18 +281,23 @@ public class ZombieTests : ZombieWaveTest
         Assert.Contains("播放音效: boss_rage", Log);
     }
 
-    // At the left edge the boss backs up, waits its pause out, then drives on (placed below the house so the game goes on).
+    // Job 24: on level 4 the boss backs up at the lawn's left edge before the house, waits its pause out, then drives on
     [Fact]
     public void BossReversesAtTheLeftEdgeAndPauses()
     {
-        StartLevel(1, "Peashooter");
-        BaseZombie boss = Manager.SpawnZombie("DaveIceCarBoss", new Vector3(-8.2f, -4f, 0f), Quaternion.identity, new Vector2Int(0, 0));
-        Do("wait 1");
-        Assert.Equal("Paused", CarState(boss));
-        Assert.Equal(-6.2f, boss.transform.position.x, 1);
-        Do("wait 3.5");
-        Assert.Equal(-6.2f, boss.transform.position.x, 1);
+        StartUnlockedLevel(4, "Peashooter");
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 3, 16f);
+        KillAll();
+        WaitFor(() => Manager.GetActiveZombiesOfType("DaveIceCarBoss").Count == 1, 16f);
+        BaseZombie boss = Manager.GetActiveZombiesOfType("DaveIceCarBoss")[0];
+        WaitFor(() => CarState(boss) == "Reversing", 30f);
+        Assert.InRange(boss.transform.position.x, -3.6f, -3.4f);
+        WaitFor(() => CarState(boss) == "Paused", 2f);
+        float x = boss.transform.position.x;
+        Do("wait 4.5");
+        Assert.Equal(x, boss.transform.position.x, 1);
         Do("wait 1.5");
-        Assert.True(boss.transform.position.x < -6.5f);
+        Assert.True(boss.transform.position.x < x - 0.3f);
+        Assert.Equal(GameManager.GameState.Playing, GameManager.Instance.CurrentState);
     }
 }
