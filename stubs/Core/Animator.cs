@@ -18,19 +18,12 @@ namespace UnityEngine
         IfNot = 2,
         Greater = 3,
         Less = 4,
-        Equals = 6,
-        NotEqual = 7
+        Equals = 6
     }
 
     public enum HumanBodyBones
     {
-        Hips = 0,
-        Spine = 7,
-        Chest = 8,
-        Neck = 9,
-        Head = 10,
-        LeftHand = 17,
-        RightHand = 18
+        Head = 10
     }
 
     public class AnimatorControllerParameter
@@ -40,7 +33,6 @@ namespace UnityEngine
         public bool defaultBool { get; set; }
         public float defaultFloat { get; set; }
         public int defaultInt { get; set; }
-        public int nameHash { get { return Animator.StringToHash(name); } }
     }
 
     public class AnimationEvent
@@ -88,19 +80,11 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     public struct AnimatorStateInfo
     {
         internal string m_Name;
-
-        public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public float speed { get; internal set; }
-        public bool loop { get; internal set; }
-        public int shortNameHash { get { return Animator.StringToHash(m_Name ?? ""); } }
-        public int fullPathHash { get { return Animator.StringToHash("Base Layer." + m_Name); } }
 
         public bool IsName(string name) { return m_Name != null && (name == m_Name || name == "Base Layer." + m_Name); }
     }
@@ -202,30 +186,10 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { SetValue(name, value ? 1f : 0f); }
         public void SetBool(int id, bool value) { SetValue(NameOf(id), value ? 1f : 0f); }
-        public bool GetBool(string name) { return GetValue(name) != 0f; }
-        public bool GetBool(int id) { return GetValue(NameOf(id)) != 0f; }
         public void SetFloat(string name, float value) { SetValue(name, value); }
-        public void SetFloat(int id, float value) { SetValue(NameOf(id), value); }
-        public float GetFloat(string name) { return GetValue(name); }
-        public void SetInteger(string name, int value) { SetValue(name, value); }
-        public int GetInteger(string name) { return (int)GetValue(name); }
         public void SetTrigger(string name) { SetValue(name, 1f); }
-        public void SetTrigger(int id) { SetValue(NameOf(id), 1f); }
         public void ResetTrigger(string name) { SetValue(name, 0f); }
-        public void ResetTrigger(int id) { SetValue(NameOf(id), 0f); }
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }
-
-        public void Play(string stateName) { Play(stateName, 0, 0f); }
-
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            AnimatorState s = m_Controller == null ? null : m_Controller.states.Find(x => x.name == stateName || "Base Layer." + x.name == stateName);
-            if (s != null)
-            {
-                m_State = s;
-                m_StateTime = Math.Max(0f, normalizedTime) * s.length;
-            }
-        }
 
         public void Rebind()
         {
@@ -252,10 +216,6 @@ namespace UnityEngine
             if (m_State != null)
             {
                 info.m_Name = m_State.name;
-                info.length = m_State.length;
-                info.loop = m_State.loop;
-                info.speed = 1f;
-                info.normalizedTime = m_State.length > 0f ? m_StateTime / m_State.length : 0f;
             }
             return info;
         }
@@ -269,7 +229,6 @@ namespace UnityEngine
             }
             AnimatorClipInfo ci = new AnimatorClipInfo();
             ci.clip = new AnimationClip { name = m_State.name, length = m_State.length };
-            ci.weight = 1f;
             return new[] { ci };
         }
 
@@ -283,7 +242,7 @@ namespace UnityEngine
                 case AnimatorConditionMode.Greater: return v > c.threshold;
                 case AnimatorConditionMode.Less: return v < c.threshold;
                 case AnimatorConditionMode.Equals: return v == c.threshold;
-                default: return v != c.threshold;
+                default: return false;
             }
         }
 

@@ -9,18 +9,6 @@ namespace UnityEngine
     {
         public float length { get; private set; }
         public int frequency { get; private set; } = 44100;
-        public int channels { get; private set; } = 1;
-        public int samples { get { return (int)(length * frequency); } }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            AudioClip c = new AudioClip();
-            c.name = name;
-            c.channels = channels;
-            c.frequency = frequency;
-            c.length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
-            return c;
-        }
 
         internal static AudioClip FromWav(string file)
         {
@@ -40,7 +28,7 @@ namespace UnityEngine
                         if (id == "fmt ")
                         {
                             r.ReadInt16();
-                            c.channels = r.ReadInt16();
+                            r.ReadInt16();
                             c.frequency = r.ReadInt32();
                             byteRate = r.ReadInt32();
                         }
@@ -68,17 +56,15 @@ namespace UnityEngine
 
         private bool m_Playing;
         private bool m_Paused;
-        private float m_OneShot;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
         public float time { get; set; }
 
-        public bool isPlaying { get { return (m_Playing && !m_Paused) || m_OneShot > 0f; } }
+        public bool isPlaying { get { return m_Playing && !m_Paused; } }
 
         public void Play()
         {
@@ -95,7 +81,6 @@ namespace UnityEngine
         {
             m_Playing = false;
             m_Paused = false;
-            m_OneShot = 0f;
             time = 0f;
         }
 
@@ -109,18 +94,6 @@ namespace UnityEngine
 
         public void UnPause() { m_Paused = false; }
 
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip != null && isActiveAndEnabled)
-            {
-                m_OneShot = Math.Max(m_OneShot, clip.length);
-            }
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
-
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
         }
@@ -132,10 +105,6 @@ namespace UnityEngine
                 return;
             }
             float step = dt * Math.Abs(pitch);
-            if (m_OneShot > 0f)
-            {
-                m_OneShot = Math.Max(0f, m_OneShot - step);
-            }
             if (!m_Playing || m_Paused || clip == null)
             {
                 return;
@@ -169,7 +138,6 @@ namespace UnityEngine
         {
             m_Playing = false;
             m_Paused = false;
-            m_OneShot = 0f;
         }
 
         internal override void Register() { s_All.Add(this); }

@@ -265,7 +265,6 @@ namespace UnityEngine
             }
             SceneManager.RaiseUnloaded(old);
             SceneManager.s_Active = name;
-            Time.s_LevelLoad = Time.timeAsDouble;
             try
             {
                 s_Scenes[name]();

@@ -10,8 +10,6 @@ namespace UnityEngine
     public static class Time
     {
         internal static double s_Time;
-        internal static double s_Unscaled;
-        internal static double s_LevelLoad;
         internal static float s_Delta;
         internal static float s_UnscaledDelta;
         internal static float s_Scale = 1f;
@@ -20,14 +18,8 @@ namespace UnityEngine
         public static float time { get { return (float)s_Time; } }
         public static double timeAsDouble { get { return s_Time; } }
         public static float deltaTime { get { return s_Delta; } }
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
-        public static double unscaledTimeAsDouble { get { return s_Unscaled; } }
         public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
-        public static float smoothDeltaTime { get { return s_Delta; } }
-        public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoad); } }
         public static int frameCount { get { return s_Frame; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
 
         public static float timeScale
         {
@@ -40,13 +32,12 @@ namespace UnityEngine
             s_UnscaledDelta = step;
             s_Delta = step * s_Scale;
             s_Time += s_Delta;
-            s_Unscaled += step;
             s_Frame++;
         }
 
         internal static void ResetState()
         {
-            s_Time = s_Unscaled = s_LevelLoad = 0;
+            s_Time = 0;
             s_Delta = s_UnscaledDelta = 0f;
             s_Scale = 1f;
             s_Frame = 0;
@@ -56,25 +47,12 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(Text(message)); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine("[Warning] " + Text(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.WriteLine("[Error] " + Text(message)); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Host.LogException(exception); }
-        public static void LogException(Exception exception, Object context) { Host.LogException(exception); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError("Assertion failed: " + Text(message)); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static bool isDebugBuild { get { return true; } }
 
         private static string Text(object message)
         {
@@ -91,7 +69,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
@@ -103,34 +80,24 @@ namespace UnityEngine
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute
-    {
-    }
-
     public sealed class HeaderAttribute : Attribute
     {
-        public readonly string header;
-
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header)
+        {
+        }
     }
 
     public sealed class TooltipAttribute : Attribute
     {
-        public readonly string tooltip;
-
-        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+        public TooltipAttribute(string tooltip)
+        {
+        }
     }
 
     public sealed class RangeAttribute : Attribute
     {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float min, float max)
         {
-            this.min = min;
-            this.max = max;
         }
     }
 
@@ -142,13 +109,6 @@ namespace UnityEngine
         public Type m_Type2;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2)
-        {
-            m_Type2 = requiredComponent3;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -161,44 +121,22 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
         Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2
+        F = 102,
+        Q = 113,
+        W = 119
     }
 
     public static class Input
     {
         public static Vector3 mousePosition { get { return Host.s_MousePosition; } }
         public static bool GetMouseButtonDown(int button) { return Host.s_Mouse.Contains(button); }
-        public static bool GetMouseButton(int button) { return Host.s_Mouse.Contains(button); }
-        public static bool GetMouseButtonUp(int button) { return false; }
         public static bool GetKeyDown(KeyCode key) { return Host.s_Keys.Contains(key); }
-        public static bool GetKey(KeyCode key) { return Host.s_Keys.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool anyKeyDown { get { return Host.s_Keys.Count > 0 || Host.s_Mouse.Count > 0; } }
-        public static bool anyKey { get { return anyKeyDown; } }
-        public static float GetAxis(string axisName) { return 0f; }
-        public static float GetAxisRaw(string axisName) { return 0f; }
     }
 
     public static class Application
     {
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
-        public static string persistentDataPath { get { return AppContext.BaseDirectory; } }
 
         public static void Quit() { Host.QuitRequested = true; }
 
@@ -316,18 +254,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return Data.ContainsKey(key); }
 
-        public static void DeleteKey(string key)
-        {
-            Data.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Data.Clear();
-            Save();
-        }
-
         public static void Save()
         {
             if (Host.PrefsFile == null)
@@ -360,8 +286,6 @@ namespace UnityEngine
             Array.Copy(clips, r, clips.Length);
             return r;
         }
-
-        public static Object[] LoadAll(string path) { return LoadAll<Object>(path); }
 
         private static AudioClip[] LoadClips(string path)
         {

@@ -58,8 +58,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t) { Host.Destroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj) { Host.DestroyNow(obj, true); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -72,12 +70,6 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return (T)FindObjectOfType(typeof(T), includeInactive); }
-
-        public static T FindFirstObjectByType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
-
-        public static T FindAnyObjectByType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
-
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType<T>(false); }
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
@@ -88,15 +80,11 @@ namespace UnityEngine
             return r;
         }
 
-        public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
-
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
             Object[] all = FindObjectsOfType(type, includeInactive);
             return all.Length > 0 ? all[0] : null;
         }
-
-        public static Object[] FindObjectsOfType(Type type) { return FindObjectsOfType(type, false); }
 
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
@@ -123,25 +111,6 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, false, null, null); }
-
-        public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false, null, null); }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Instantiate(original, null, false, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Instantiate(original, parent, false, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null, false, null, null); }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -149,19 +118,9 @@ namespace UnityEngine
             return (T)Cloner.Instantiate(original, parent, false, null, null);
         }
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Cloner.Instantiate(original, null, false, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, false, position, rotation);
         }
     }
 
@@ -175,24 +134,7 @@ namespace UnityEngine
         internal bool m_DontDestroy;
         private int m_Layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) { Init(name, false, false); }
-
-        public GameObject(string name, params Type[] components)
-        {
-            bool rect = Array.IndexOf(components, typeof(RectTransform)) >= 0;
-            Init(name, false, rect);
-            foreach (Type t in components)
-            {
-                if (!typeof(Transform).IsAssignableFrom(t))
-                {
-                    AddComponent(t);
-                }
-            }
-        }
 
         internal GameObject(string name, bool prefab, bool rect, bool building)
         {
@@ -217,7 +159,6 @@ namespace UnityEngine
         internal bool IsLive { get { return !m_Destroyed && !m_IsPrefab && !m_Building; } }
 
         public Transform transform { get { return m_Transform; } }
-        public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf { get { return m_ActiveSelf; } }
 
@@ -251,8 +192,6 @@ namespace UnityEngine
             m_ActiveSelf = value;
             Host.Refresh(this);
         }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -319,12 +258,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>()
@@ -426,12 +359,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject == null ? null : m_GameObject.m_Transform; } }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
         internal override string GetName() { return m_GameObject == null ? base.GetName() : m_GameObject.name; }
 
         internal override void SetName(string value)
@@ -462,15 +389,9 @@ namespace UnityEngine
         {
         }
 
-        public bool CompareTag(string tag) { return m_GameObject.tag == tag; }
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
     }
 
@@ -538,10 +459,6 @@ namespace UnityEngine
         public void CancelInvoke() { Host.s_Invokes.RemoveAll(e => e.owner == this); }
 
         public void CancelInvoke(string methodName) { Host.s_Invokes.RemoveAll(e => e.owner == this && e.name == methodName); }
-
-        public bool IsInvoking(string methodName) { return Host.s_Invokes.Exists(e => e.owner == this && e.name == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object

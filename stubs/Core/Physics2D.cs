@@ -17,36 +17,7 @@ namespace UnityEngine
 
         public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
         public Vector2 velocity { get; set; }
-        public float gravityScale { get; set; } = 1f;
-        public float mass { get; set; } = 1f;
         public bool simulated { get; set; } = true;
-        public bool freezeRotation { get; set; }
-
-        public Vector2 linearVelocity
-        {
-            get { return velocity; }
-            set { velocity = value; }
-        }
-
-        public bool isKinematic
-        {
-            get { return bodyType == RigidbodyType2D.Kinematic; }
-            set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        }
-
-        public Vector2 position
-        {
-            get { return transform.position; }
-            set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        }
-
-        public float rotation
-        {
-            get { return transform.eulerAngles.z; }
-            set { transform.rotation = Quaternion.Euler(0f, 0f, value); }
-        }
-
-        public void MovePosition(Vector2 p) { position = p; }
 
         internal override void Register() { s_All.Add(this); }
 
@@ -87,8 +58,6 @@ namespace UnityEngine
             }
         }
 
-        public bool OverlapPoint(Vector2 point) { return Physics2D.ShapeContains(this, point); }
-
         public Vector2 ClosestPoint(Vector2 position)
         {
             Vector2 c = WorldCenter;
@@ -102,13 +71,6 @@ namespace UnityEngine
             return new Vector2(Mathf.Clamp(position.x, c.x - h.x, c.x + h.x), Mathf.Clamp(position.y, c.y - h.y, c.y + h.y));
         }
 
-        public bool IsTouching(Collider2D collider) { return Physics2D.Overlaps(this, collider); }
-
-        public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results)
-        {
-            return Physics2D.OverlapCollider(this, contactFilter, results);
-        }
-
         internal override void Register() { s_All.Add(this); }
 
         internal override void Unregister() { s_All.Remove(this); }
@@ -117,7 +79,6 @@ namespace UnityEngine
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
 
         internal override bool IsCircle { get { return false; } }
 
@@ -154,14 +115,6 @@ namespace UnityEngine
         public bool useLayerMask;
         public LayerMask layerMask;
 
-        public ContactFilter2D NoFilter()
-        {
-            useTriggers = true;
-            useLayerMask = false;
-            layerMask = -1;
-            return this;
-        }
-
         public void SetLayerMask(LayerMask mask)
         {
             layerMask = mask;
@@ -172,24 +125,15 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; set; }
-        public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public float fraction { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static class Physics2D
     {
         public const int AllLayers = -1;
-        public const int DefaultRaycastLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
 
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesStartInColliders { get; set; } = true;
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
         private static HashSet<long> s_Pairs = new HashSet<long>();
 
@@ -288,25 +232,10 @@ namespace UnityEngine
             return Candidates(layerMask, queriesHitTriggers).FindAll(c => CircleHits(c, point, radius)).ToArray();
         }
 
-        public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircle(point, radius, AllLayers); }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask)
-        {
-            Collider2D[] all = OverlapCircleAll(point, radius, layerMask);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results)
-        {
-            return OverlapCircleNonAlloc(point, radius, results, AllLayers);
-        }
-
         public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask)
         {
             return Fill(Candidates(layerMask, queriesHitTriggers).FindAll(c => CircleHits(c, point, radius)), results);
         }
-
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle) { return OverlapBoxAll(point, size, angle, AllLayers); }
 
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask)
         {
@@ -320,13 +249,6 @@ namespace UnityEngine
             return Fill(Candidates(contactFilter).FindAll(c => BoxHits(c, point, half)), results);
         }
 
-        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, AllLayers); }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask)
-        {
-            return Candidates(layerMask, queriesHitTriggers).Find(c => ShapeContains(c, point));
-        }
-
         public static int OverlapCollider(Collider2D collider, ContactFilter2D contactFilter, Collider2D[] results)
         {
             if (collider == null || !Usable(collider))
@@ -334,16 +256,6 @@ namespace UnityEngine
                 return 0;
             }
             return Fill(Candidates(contactFilter).FindAll(c => c != collider && Overlaps(collider, c)), results);
-        }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
-        {
-            return Raycast(origin, direction, float.PositiveInfinity, AllLayers);
-        }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
-        {
-            return Raycast(origin, direction, distance, AllLayers);
         }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
@@ -370,9 +282,6 @@ namespace UnityEngine
                 RaycastHit2D h = new RaycastHit2D();
                 h.collider = c;
                 h.distance = t;
-                h.point = origin + d * t;
-                h.normal = -d;
-                h.fraction = float.IsInfinity(distance) ? 0f : t / Math.Max(distance, 1e-6f);
                 hits.Add(h);
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));

@@ -5,11 +5,6 @@ namespace UnityEngine
 {
     public sealed class Sprite : Object
     {
-        public float pixelsPerUnit { get; set; } = 100f;
-        public Rect rect { get; set; } = new Rect(0f, 0f, 100f, 100f);
-        public Vector2 pivot { get; set; } = new Vector2(50f, 50f);
-
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
     }
 
     public class Renderer : Component
@@ -17,42 +12,21 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool isVisible { get { return enabled && m_GameObject != null && m_GameObject.activeInHierarchy; } }
-
-        public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
 
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 s = transform.lossyScale;
-                Vector3 b = sprite != null ? sprite.bounds.size : Vector3.one;
-                return new Bounds(transform.position, new Vector3(b.x * s.x, b.y * s.y, 0f));
-            }
-        }
     }
 
     public sealed class Camera : Behaviour
     {
         internal static readonly List<Camera> s_All = new List<Camera>();
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int pixelWidth { get; set; } = 1920;
         public int pixelHeight { get; set; } = 1080;
-        public float aspect { get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; } }
 
         public static Camera main
         {

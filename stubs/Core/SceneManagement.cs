@@ -6,8 +6,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single = 0,
-        Additive = 1
+        Single = 0
     }
 
     public struct Scene : IEquatable<Scene>
@@ -15,14 +14,7 @@ namespace UnityEngine.SceneManagement
         internal string m_Name;
 
         public string name { get { return m_Name ?? ""; } }
-        public int buildIndex { get { return UnityEngine.Host.s_SceneOrder.IndexOf(m_Name); } }
-        public bool isLoaded { get { return m_Name != null && m_Name == SceneManager.s_Active; } }
-        public string path { get { return "Assets/Scenes/" + name + ".unity"; } }
 
-        public bool IsValid() { return m_Name != null; }
-
-        public static bool operator ==(Scene a, Scene b) { return a.m_Name == b.m_Name; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Name != b.m_Name; }
         public bool Equals(Scene o) { return m_Name == o.m_Name; }
         public override bool Equals(object o) { return o is Scene && Equals((Scene)o); }
         public override int GetHashCode() { return (m_Name ?? "").GetHashCode(); }
@@ -35,20 +27,10 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
 
-        public static int sceneCount { get { return 1; } }
-        public static int sceneCountInBuildSettings { get { return UnityEngine.Host.s_SceneOrder.Count; } }
-
         public static Scene GetActiveScene()
         {
             Scene s = new Scene();
             s.m_Name = s_Active;
-            return s;
-        }
-
-        public static Scene GetSceneByName(string name)
-        {
-            Scene s = new Scene();
-            s.m_Name = UnityEngine.Host.s_Scenes.ContainsKey(name) ? name : null;
             return s;
         }
 
@@ -60,18 +42,6 @@ namespace UnityEngine.SceneManagement
                 return;
             }
             UnityEngine.Host.s_PendingScene = sceneName;
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
-
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= UnityEngine.Host.s_SceneOrder.Count)
-            {
-                Debug.LogError("Cannot load scene: Invalid scene index " + sceneBuildIndex);
-                return;
-            }
-            LoadScene(UnityEngine.Host.s_SceneOrder[sceneBuildIndex]);
         }
 
         internal static void RaiseUnloaded(Scene old)
