@@ -93,15 +93,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            if (t.parent == null)
-            {
-                t.delay = Math.Max(0f, delay);
-            }
-            return t;
-        }
-
         public static Sequence Append(this Sequence s, Tween t)
         {
             s.AddTween(s.duration, t);
@@ -148,39 +139,6 @@ namespace DG.Tweening
                 t.CompleteNow();
             }
             t.KillInternal();
-        }
-
-        public static void Complete(this Tween t)
-        {
-            t?.CompleteNow();
-        }
-
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            if (t != null && t.alive && t.parent == null)
-            {
-                t.playing = false;
-            }
-            return t;
-        }
-
-        public static T Play<T>(this T t) where T : Tween
-        {
-            if (t != null && t.alive && t.parent == null && !t.completed)
-            {
-                t.playing = true;
-            }
-            return t;
-        }
-
-        public static bool IsActive(this Tween t)
-        {
-            return t != null && t.alive;
-        }
-
-        public static bool IsPlaying(this Tween t)
-        {
-            return t != null && t.alive && t.playing;
         }
 
     }
@@ -264,10 +222,6 @@ namespace DG.Tweening
                 {
                     end = new Vector3(start.x + Mathf.DeltaAngle(start.x, endValue.x), start.y + Mathf.DeltaAngle(start.y, endValue.y),
                         start.z + Mathf.DeltaAngle(start.z, endValue.z));
-                }
-                else if (mode != RotateMode.FastBeyond360)
-                {
-                    end = start + endValue;
                 }
                 return start;
             }, v => target.rotation = Quaternion.Euler(v.x, v.y, v.z), endValue, duration, (a, b, t) => Vector3.LerpUnclamped(a, end, t));

@@ -17,9 +17,7 @@ namespace DG.Tweening
     public enum RotateMode
     {
         Fast,
-        FastBeyond360,
-        WorldAxisAdd,
-        LocalAxisAdd
+        FastBeyond360
     }
 
     public abstract class Tween
@@ -37,8 +35,6 @@ namespace DG.Tweening
         internal LoopType loopType;
         internal Ease ease;
         internal float duration;
-        internal float delay;
-        internal float delayElapsed;
         internal float elapsed;
         internal Sequence parent;
 
@@ -49,21 +45,10 @@ namespace DG.Tweening
             TweenManager.Add(this);
         }
 
-        public bool active { get { return alive; } }
-
         internal float FullDuration { get { return loops < 0 ? float.PositiveInfinity : duration * loops; } }
 
         internal void Update(float dt)
         {
-            if (delayElapsed < delay)
-            {
-                delayElapsed += dt;
-                if (delayElapsed < delay)
-                {
-                    return;
-                }
-                dt = delayElapsed - delay;
-            }
             elapsed += dt;
             if (elapsed > FullDuration - 0.0001f)
             {
@@ -112,7 +97,6 @@ namespace DG.Tweening
             {
                 return;
             }
-            delayElapsed = delay;
             elapsed = FullDuration;
             Goto(elapsed);
             if (alive)
@@ -209,8 +193,6 @@ namespace DG.Tweening
             }
             TweenManager.Remove(t);
             t.parent = this;
-            at += t.delay;
-            t.delay = t.delayElapsed = 0f;
             t.autoKill = false;
             if (t.loops < 0)
             {

@@ -7,10 +7,6 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive()
-        {
-            return isActiveAndEnabled;
-        }
     }
 
     public class EventSystem : UIBehaviour
@@ -39,11 +35,6 @@ namespace UnityEngine.EventSystems
             return Host.PointerOverUI;
         }
 
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return Host.PointerOverUI;
-        }
-
         private void OnEnable()
         {
             current = this;
@@ -59,15 +50,6 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
-            currentEventSystem = eventSystem;
-        }
-
-        public EventSystem currentEventSystem { get; private set; }
-        public bool used { get; private set; }
-
-        public void Use()
-        {
-            used = true;
         }
     }
 
@@ -76,30 +58,12 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
-
-        public Vector2 position { get; set; }
-        public GameObject pointerEnter { get; set; }
     }
 
     public enum EventTriggerType
     {
         PointerEnter = 0,
-        PointerExit = 1,
-        PointerDown = 2,
-        PointerUp = 3,
-        PointerClick = 4,
-        Drag = 5,
-        Drop = 6,
-        Scroll = 7,
-        UpdateSelected = 8,
-        Select = 9,
-        Deselect = 10,
-        Move = 11,
-        InitializePotentialDrag = 12,
-        BeginDrag = 13,
-        EndDrag = 14,
-        Submit = 15,
-        Cancel = 16
+        PointerClick = 4
     }
 
     public class EventTrigger : MonoBehaviour
@@ -139,7 +103,7 @@ namespace UnityEngine.EventSystems
             }
             if (eventData == null)
             {
-                eventData = new PointerEventData(EventSystem.current) { pointerEnter = gameObject };
+                eventData = new PointerEventData(EventSystem.current);
             }
             foreach (Entry entry in triggers.ToArray())
             {

@@ -44,8 +44,6 @@ namespace UnityEngine.Pool
 
         public int CountAll { get; private set; }
 
-        public int CountActive { get { return CountAll - CountInactive; } }
-
         public int CountInactive { get { return stack.Count; } }
 
         public T Get()

@@ -12,15 +12,9 @@ namespace TMPro
             get { return textValue; }
             set { textValue = value ?? string.Empty; }
         }
-
-        public float fontSize { get; set; } = 36f;
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 }

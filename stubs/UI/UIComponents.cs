@@ -5,19 +5,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
-
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
     }
 
     public class CanvasGroup : Behaviour
@@ -42,20 +31,10 @@ namespace UnityEngine.UI
     {
         private float scale = 1f;
 
-        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-
         public float scaleFactor
         {
             get { return scale; }
-            set
-            {
-                scale = Mathf.Max(0.01f, value);
-                Canvas canvas = GetComponent<Canvas>();
-                if (canvas != null)
-                {
-                    canvas.scaleFactor = scale;
-                }
-            }
+            set { scale = Mathf.Max(0.01f, value); }
         }
     }
 
@@ -68,39 +47,17 @@ namespace UnityEngine.UI
             get { return colorValue; }
             set { colorValue = value; }
         }
-
-        public bool raycastTarget { get; set; } = true;
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
-        public enum FillMethod
-        {
-            Horizontal,
-            Vertical,
-            Radial90,
-            Radial180,
-            Radial360
-        }
-
         private float fill = 1f;
 
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 
         public float fillAmount
         {
@@ -179,7 +136,6 @@ namespace UnityEngine.UI
         private float min;
         private float max = 1f;
         private float current;
-        private bool whole;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
@@ -203,19 +159,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get { return whole; }
-            set
-            {
-                whole = value;
-                Set(current, true);
-            }
-        }
-
         public virtual float value
         {
-            get { return whole ? MathF.Round(current) : current; }
+            get { return current; }
             set { Set(value, true); }
         }
 
@@ -227,10 +173,6 @@ namespace UnityEngine.UI
         protected virtual void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Mathf.Min(min, max), Mathf.Max(min, max));
-            if (whole)
-            {
-                v = MathF.Round(v);
-            }
             if (current == v)
             {
                 return;

@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -19,15 +18,6 @@ namespace UnityEngine.Events
             if (call != null)
             {
                 listeners.Add(call);
-            }
-        }
-
-        protected void Remove(Delegate call)
-        {
-            int i = listeners.LastIndexOf(call);
-            if (i >= 0)
-            {
-                listeners.RemoveAt(i);
             }
         }
 
@@ -50,11 +40,6 @@ namespace UnityEngine.Events
             Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            Remove(call);
-        }
-
         public void Invoke()
         {
             foreach (Delegate d in Snapshot())
@@ -72,11 +57,6 @@ namespace UnityEngine.Events
             Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Snapshot())
@@ -89,16 +69,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> call)
-        {
-            Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            Remove(call);
-        }
-
         public void Invoke(T0 arg0, T1 arg1)
         {
             foreach (Delegate d in Snapshot())
