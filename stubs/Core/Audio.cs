@@ -94,8 +94,20 @@ namespace UnityEngine
 
         public void UnPause() { m_Paused = false; }
 
+        // Plays on a throwaway object at the position, removed once the clip has run its length.
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
+            if (clip == null)
+            {
+                return;
+            }
+            GameObject holder = new GameObject("One shot audio");
+            holder.transform.position = position;
+            AudioSource source = holder.AddComponent<AudioSource>();
+            source.clip = clip;
+            source.volume = volume;
+            source.Play();
+            Object.Destroy(holder, clip.length);
         }
 
         internal void Tick(float dt)
