@@ -275,8 +275,9 @@ namespace DG.Tweening
                 {
                     t.Goto(local);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Debug.LogException(e);
                     continue;
                 }
                 if (reachedEnd && forward)
@@ -342,7 +343,7 @@ namespace DG.Tweening
             }
             catch (Exception e)
             {
-                Debug.LogError("DOTween callback error: " + e);
+                Debug.LogException(e);
             }
         }
 
@@ -363,8 +364,9 @@ namespace DG.Tweening
                 {
                     t.Update(t.independentUpdate ? unscaledDeltaTime : deltaTime);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Debug.LogException(e);
                     t.KillInternal();
                 }
             }
