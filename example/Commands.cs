@@ -229,7 +229,7 @@ public static class Commands
         KeyCode key;
         if (args.Length < 1 || !Enum.TryParse(args[0], true, out key))
         {
-            output.WriteLine("usage: key K (a KeyCode name, e.g. Q, F, W, Escape)");
+            output.WriteLine("usage: key K (a KeyCode name: Q, F or W)");
             return;
         }
         Host.PressKey(key);

@@ -8,7 +8,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; private set; }
-        public int frequency { get; private set; } = 44100;
 
         internal static AudioClip FromWav(string file)
         {
@@ -27,9 +26,7 @@ namespace UnityEngine
                         long next = r.BaseStream.Position + size + (size & 1);
                         if (id == "fmt ")
                         {
-                            r.ReadInt16();
-                            r.ReadInt16();
-                            c.frequency = r.ReadInt32();
+                            r.ReadBytes(8);
                             byteRate = r.ReadInt32();
                         }
                         else if (id == "data")

@@ -105,8 +105,6 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     }
@@ -121,7 +119,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        Escape = 27,
         F = 102,
         Q = 113,
         W = 119

@@ -212,12 +212,10 @@ namespace UnityEngine
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type req in new Type[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                Type req = rc.m_Type0;
+                if (req != null && !req.IsAbstract && GetComponent(req) == null)
                 {
-                    if (req != null && !req.IsAbstract && GetComponent(req) == null)
-                    {
-                        AddComponent(req);
-                    }
+                    AddComponent(req);
                 }
             }
             Component c = (Component)Activator.CreateInstance(type, true);
