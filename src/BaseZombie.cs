@@ -56,6 +56,7 @@ public class BaseZombie : MonoBehaviour, IZombie
     protected Vector2Int gridPosition;
     protected Animator animator;
     protected BasePlant targetPlant;
+    private Vector3 targetPlantPosition; // 开始攻击时目标植物的位置
     
     // 属性访问
     public Vector2Int GridPosition => gridPosition;
@@ -206,6 +207,8 @@ public class BaseZombie : MonoBehaviour, IZombie
             case ZombieState.Attacking:
                 // Each new attack waits one full attackInterval before the first bite.
                 attackTimer = 0f;
+                // 记录目标位置，目标移走后（滚动的滚木、被手套拿起的植物）不再隔空啃食
+                if (targetPlant != null) targetPlantPosition = targetPlant.transform.position;
                 if (animator != null)
                 {
                     animator.SetBool("IsAttacking", true);
@@ -303,10 +306,10 @@ public class BaseZombie : MonoBehaviour, IZombie
     // 攻击状态更新
     protected virtual void UpdateAttacking()
     {
-        // 确保有目标
-        if (targetPlant == null || !targetPlant.gameObject.activeInHierarchy)
+        // 确保有目标，且目标仍在原位
+        if (targetPlant == null || !targetPlant.gameObject.activeInHierarchy || targetPlant.transform.position != targetPlantPosition)
         {
-            // 目标已死亡或不可用
+            // 目标已死亡、不可用或已被移走
             ChangeState(ZombieState.Walking);
             return;
         }
@@ -417,8 +420,8 @@ public class BaseZombie : MonoBehaviour, IZombie
         if (!showRaycastGizmos) return;
         
         Vector2 rayOrigin = (Vector2)transform.position + raycastOffset;
-        // 根据朝向（缩放）绘制
-        Vector2 direction = transform.localScale.x < 0 ? Vector2.left : Vector2.right;
+        // 与射线检测一致，向左绘制
+        Vector2 direction = Vector2.left;
         
         // 绘制射线
         Gizmos.color = Color.yellow;
@@ -452,14 +455,15 @@ public class BaseZombie : MonoBehaviour, IZombie
         // 优先攻击防具
         if (HasArmor())
         {
-            // Damage larger than the remaining armor does not spill over in one call. With 30
-            // armor and 50 damage, armor is set to 0 and is destroyed, and then the full 50 is
-            // taken from health, not 20.
+            // Damage larger than the remaining armor spills over. With 30 armor and 50 damage,
+            // armor is destroyed and the remaining 20 is taken from health.
             currentArmorHealth -= damage;
             
             // 防具被破坏
             if (currentArmorHealth <= 0)
             {
+                // 只有超出防具的部分由本体承受
+                damage = -currentArmorHealth;
                 DestroyArmor();
             }
             else
@@ -584,11 +588,14 @@ public class BaseZombie : MonoBehaviour, IZombie
     // 眩晕效果
     public virtual void ApplyStun(float duration)
     {
-        // Stun ignores isAlive, unlike ApplyFreeze. A second stun adds another RecoverFromStun
-        // call without cancelling the first, so the earlier timer can end the stun sooner.
+        // Like ApplyFreeze, stun refuses dead zombies. A second stun cancels the earlier timer,
+        // so the stun lasts the new duration.
+        if (!isAlive || currentState == ZombieState.Dying) return;
+        
         ChangeState(ZombieState.Stunned);
         
         // 计时器恢复
+        CancelInvoke("RecoverFromStun");
         Invoke("RecoverFromStun", duration);
     }
     

@@ -393,10 +393,9 @@ public class DaveIceCarBoss : BaseZombie
                 currentVerticalOffset = transform.position.y - initialYPosition;
                 if (Mathf.Abs(currentVerticalOffset) > verticalMoveRange)
                 {
-                    // The correction is negative whenever the offset is past range, and it pulls
-                    // toward zero only when the offset is positive; a negative overshoot gets a
-                    // downward push. The magnitude is capped at 0.05 per second.
-                    float correction = (verticalMoveRange - Mathf.Abs(currentVerticalOffset)) * 0.1f; // 平滑回归
+                    // The correction points back toward the start height on either side, and its
+                    // magnitude is capped at 0.05 per second.
+                    float correction = (verticalMoveRange - Mathf.Abs(currentVerticalOffset)) * 0.1f * Mathf.Sign(currentVerticalOffset); // 平滑回归
                     correction = Mathf.Sign(correction) * Mathf.Min(Mathf.Abs(correction), 0.05f); // 限制回归速度
                     verticalMovement += correction;
                 }
@@ -488,10 +487,10 @@ public class DaveIceCarBoss : BaseZombie
         
         if (crashRecoveryTimer >= 1f)
         {
-            // Crashed goes straight back to Moving while lastDashTime still holds the pre-dash
-            // value, so if dashCooldown has already elapsed the next dash starts on the next
-            // frame.
+            // Crashed goes straight back to Moving, skipping the Cooling phase; lastDashTime is
+            // stamped here so the next dash still waits a full dashCooldown.
             iceCarState = IceCarState.Moving;
+            lastDashTime = Time.time;
             
             // 撞击后可变换方向（如果启用）
             if (enableVerticalMovement)

@@ -58,9 +58,9 @@ public class NormalZombie : BaseZombie
                         new Transform[] { animator.GetBoneTransform(HumanBodyBones.Head) } :
                         GetComponentsInChildren<Transform>())
                     {
-                        // Name match is case-sensitive only on the first letter, so "HEAD" or
-                        // "hEad" would not match.
-                        if (bone.name.Contains("head") || bone.name.Contains("Head"))
+                        // The Animator's head bone is taken whatever its name. Other names match
+                        // case-sensitively only on the first letter, so "HEAD" or "hEad" would not.
+                        if (bone == animator.GetBoneTransform(HumanBodyBones.Head) || bone.name.Contains("head") || bone.name.Contains("Head"))
                         {
                             armorAttachPoint = bone;
                             break;
@@ -91,11 +91,14 @@ public class NormalZombie : BaseZombie
     /// </summary>
     private void SetupArmorRenderers()
     {
-        // 尝试查找预先创建的路障渲染器
+        // 尝试查找预先创建的路障渲染器（根下或挂载点下）
         Transform roadConeTransform = transform.Find("RoadCone");
-        // The lookup is by direct child name under the root, while a created object is parented to
-        // armorAttachPoint; if that is not the root, a later Find("RoadCone") on the root will not
-        // see it.
+        // The lookup is by direct child name under the root, then under armorAttachPoint, where a
+        // created object is parented.
+        if (roadConeTransform == null)
+        {
+            roadConeTransform = armorAttachPoint.Find("RoadCone");
+        }
         if (roadConeTransform == null)
         {
             // 如果没有预先创建，则动态创建
@@ -120,8 +123,12 @@ public class NormalZombie : BaseZombie
             }
         }
         
-        // 尝试查找预先创建的铁桶渲染器
+        // 尝试查找预先创建的铁桶渲染器（根下或挂载点下）
         Transform bucketTransform = transform.Find("Bucket");
+        if (bucketTransform == null)
+        {
+            bucketTransform = armorAttachPoint.Find("Bucket");
+        }
         if (bucketTransform == null)
         {
             // 如果没有预先创建，则动态创建

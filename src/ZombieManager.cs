@@ -161,11 +161,14 @@ public class ZombieManager : MonoBehaviour
                 ConfigureZombieForRaycastDetection(zombie);
                 return zombie;
             }
+            
+            // 没有BaseZombie组件的实例无法使用，销毁它
+            Destroy(zombieObj);
         }
         
         Debug.LogError($"无法创建僵尸类型: {zombieType}，预制体不存在或没有BaseZombie组件");
-        // A null return reaches pool.Get() callers, and both PreWarmPool and SpawnZombie check for
-        // it.
+        // A null return reaches OnZombieRetrieved, which skips it, and then pool.Get() callers,
+        // and both PreWarmPool and SpawnZombie check for it.
         return null;
     }
     
@@ -208,6 +211,9 @@ public class ZombieManager : MonoBehaviour
     // 从对象池获取僵尸时
     private void OnZombieRetrieved(BaseZombie zombie)
     {
+        // 创建失败时对象池传入null
+        if (zombie == null) return;
+        
         // Activated before the reset so that Animator.Rebind and Update run on an active object.
         zombie.gameObject.SetActive(true);
         

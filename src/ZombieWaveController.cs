@@ -26,6 +26,7 @@ public class ZombieWaveController : MonoBehaviour
     private bool isPaused = false;
     private bool wavesStarted = false;
     private Coroutine waveCoroutine;
+    private List<Coroutine> zombieSpawnCoroutines = new List<Coroutine>(); // 当前波次各类型僵尸的生成协程
     private Coroutine waitForZombiesClearedCoroutine;
     private bool isWaitingForZombiesCleared = false;
 
@@ -128,9 +129,10 @@ public class ZombieWaveController : MonoBehaviour
             }
             else
             {
-                // 数量有变化，更新状态并重置计时器
+                // 数量有变化，更新状态并重置计时器和恢复阶段
                 lastZombiesRemaining = zombiesRemainingInWave;
                 stuckDetectionTimer = 0f;
+                stuckCounter = 0;
             }
         }
     }
@@ -206,11 +208,12 @@ public class ZombieWaveController : MonoBehaviour
     // 手动跳过当前波次的延迟
     public void SkipWaveDelay()
     {
-        if (waveCoroutine != null)
+        // 只在波次延迟期间跳过：生成开始后或波次结束后不再重新生成
+        if (waveCoroutine != null && !isSpawningWave)
         {
             StopCoroutine(waveCoroutine);
-            // This restarts the current wave's coroutine without its delay. If spawning had
-            // already begun, the wave runs again and resets the remaining count to the full total.
+            // This restarts the current wave's coroutine without its delay. The coroutine clears
+            // waveCoroutine once spawning ends, so a finished wave is never spawned again.
             waveCoroutine = StartCoroutine(SpawnWaveCoroutine(currentWaveIndex, true));
         }
     }
@@ -224,6 +227,7 @@ public class ZombieWaveController : MonoBehaviour
             StopCoroutine(waveCoroutine);
             waveCoroutine = null;
         }
+        StopZombieSpawnCoroutines();
         
         // 停止等待僵尸清除的协程
         if (waitForZombiesClearedCoroutine != null) {
@@ -268,6 +272,8 @@ public class ZombieWaveController : MonoBehaviour
         if (zombiesRemainingInWave < 0) {
             zombiesRemainingInWave = 0;
             Debug.LogWarning("僵尸剩余数量错误地变为负数，已自动修正为0");
+            // 计数此前已为0，本波次已经完成（例如强制完成后保留的僵尸），不再重复完成
+            return;
         }
         
         Debug.Log($"僵尸被消灭，当前剩余: {zombiesRemainingInWave}");
@@ -295,6 +301,7 @@ public class ZombieWaveController : MonoBehaviour
             StopCoroutine(waveCoroutine); 
             waveCoroutine = null;
         }
+        StopZombieSpawnCoroutines();
         
         // 如果需要，清除所有僵尸
         if (clearZombies && zombieManager != null)
@@ -325,6 +332,18 @@ public class ZombieWaveController : MonoBehaviour
         ForceCompleteWave(clearZombies);
     }
 
+    // 停止当前波次各类型僵尸的生成协程
+    private void StopZombieSpawnCoroutines()
+    {
+        foreach (var coroutine in zombieSpawnCoroutines)
+        {
+            if (coroutine != null)
+            {
+                StopCoroutine(coroutine);
+            }
+        }
+    }
+
     // 卡住时的恢复机制
     private void AttemptRecovery()
     {
@@ -338,6 +357,8 @@ public class ZombieWaveController : MonoBehaviour
         if (stuckCounter == 1)
         {
             zombiesRemainingInWave = actualZombies;
+            // 修正本身不算进展，仍卡住时下次进入第二阶段
+            lastZombiesRemaining = actualZombies;
             Debug.Log($"已修正僵尸计数为实际数量: {actualZombies}");
             
             // 检查是否已经完成
@@ -383,6 +404,8 @@ public class ZombieWaveController : MonoBehaviour
         // 设置僵尸计数 - 立即设置为总数，避免提前显示胜利
         zombiesRemainingInWave = totalZombiesInWave;
         lastZombiesRemaining = zombiesRemainingInWave;
+        // 新波次开始是一次进展，卡住恢复从第一阶段重新开始
+        stuckCounter = 0;
         
         // 等待波次开始前的延迟
         if (!skipDelay && wave.delayBeforeWave > 0)
@@ -403,7 +426,7 @@ public class ZombieWaveController : MonoBehaviour
         }
         
         // 生成每种僵尸
-        List<Coroutine> zombieSpawnCoroutines = new List<Coroutine>();
+        zombieSpawnCoroutines = new List<Coroutine>();
         int zombiesSpawned = 0;
         
         try {
@@ -448,6 +471,7 @@ public class ZombieWaveController : MonoBehaviour
         }
         
         isSpawningWave = false;
+        waveCoroutine = null;
         
         // 确保最后一波所有僵尸都被处理后才认为波次完成
         // 使用条件 zombiesRemainingInWave <= 0 而不是 isSpawningWave == false

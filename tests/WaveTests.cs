@@ -50,6 +50,60 @@ public class WaveTests : ZombieWaveTest
         Assert.Equal(225, Sun);
     }
 
+    private static ZombieWaveController Waves => Find<ZombieWaveController>();
+
+    // A wave forced complete while its zombies stay spawns nothing more, and killing the kept zombie pays no second reward.
+    [Fact]
+    public void ForcedWaveStopsSpawningAndPaysOnce()
+    {
+        GameScenes.Levels[0].sunDropInterval = 0f;
+        StartLevel(1, "Peashooter");
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 1, 10f);
+        KillAll();
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 0, 3f);
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 1, 10f);
+        Waves.ForceCompleteWave(false);
+        Assert.Equal(225, Sun);
+        Do("wait 5");
+        Assert.Single(Manager.GetAllActiveZombies());
+        KillAll();
+        Do("wait 3");
+        Assert.Equal(225, Sun);
+    }
+
+    // Skipping the delay spawns the wave at once; skipping once it is spawning spawns it no second time.
+    [Fact]
+    public void SkippedDelaySpawnsAtOnceButNeverTwice()
+    {
+        StartLevel(1, "Peashooter");
+        Waves.SkipWaveDelay();
+        Do("wait 0.1");
+        Assert.Single(Manager.GetAllActiveZombies());
+        KillAll();
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 0, 3f);
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 1, 10f);
+        Waves.SkipWaveDelay();
+        Do("wait 5");
+        Assert.Equal(2, Manager.GetAllActiveZombies().Count);
+    }
+
+    // A stall after progress starts the recovery over at its first stage, correcting the count, and forces nothing.
+    [Fact]
+    public void StallAfterProgressRestartsRecovery()
+    {
+        StartLevel(1, "Peashooter");
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 1, 10f);
+        Manager.GetAllActiveZombies()[0].ApplyFreeze(1000f);
+        Do("wait 60");
+        Assert.Contains("已修正僵尸计数为实际数量: 1", Log);
+        KillAll();
+        WaitFor(() => Manager.GetAllActiveZombies().Count == 2, 15f);
+        Manager.GetAllActiveZombies().ForEach(z => z.ApplyFreeze(1000f));
+        Do("wait 60");
+        Assert.Contains("已修正僵尸计数为实际数量: 2", Log);
+        Assert.DoesNotContain("强制完成当前波次", Log);
+    }
+
     // Level 4: wave 1 sends its types on cycling rows unannounced; the boss wave is announced as a huge wave.
     [Fact]
     public void TypesCycleRowsAndTheMajorWaveIsAnnounced()

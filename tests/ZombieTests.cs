@@ -92,7 +92,7 @@ public class ZombieTests : ZombieWaveTest
         Assert.Empty(Manager.GetAllActiveZombies());
     }
 
-    // A cone or bucket soaks the damage until it breaks; then the body takes the hits.
+    // A cone or bucket soaks the damage until it breaks, the body takes only what is left over, then the hits.
     [Fact]
     public void ConeAndBucketTakeDamageFirstAndBreak()
     {
@@ -105,7 +105,7 @@ public class ZombieTests : ZombieWaveTest
         cone.TakeDamage(30f);
         Assert.False(cone.HasArmor());
         Assert.False(cone.GetRoadConeSpriteRenderer().enabled);
-        Assert.Equal(70f, Hp(cone), 1);
+        Assert.Equal(95f, Hp(cone), 1);
 
         BucketZombie bucket = (BucketZombie)Manager.SpawnZombieInRow("BucketZombie", 3);
         bucket.TakeDamage(149f);
@@ -115,8 +115,9 @@ public class ZombieTests : ZombieWaveTest
         Assert.Equal(ArmorType.None, bucket.GetArmorType());
         Assert.False(bucket.GetBucketSpriteRenderer().enabled);
         Assert.Contains("播放音效: bucket_break", Log);
+        Assert.Equal(100f, Hp(bucket), 1);
         bucket.TakeDamage(20f);
-        Assert.Equal(79f, Hp(bucket), 1);
+        Assert.Equal(80f, Hp(bucket), 1);
     }
 
     // A zombie back from the pool is alive, whole, walking and hittable again.
@@ -245,31 +246,34 @@ public class ZombieTests : ZombieWaveTest
 
     private static string CarState(BaseZombie boss) => Field(boss, "iceCarState").ToString();
 
-    // Job 24: in level 4's boss wave Dave dashes over a plant, drives left drifting up and down, halves damage while dashing and rages at half health.
+    // Job 24: in level 4's boss wave Dave dashes over a plant, halves damage while dashing, then waits his cooldown out
+    // after the crash, driving left drifting up and down, and rages at half health.
     [Fact]
     public void BossCrushesDriftsHalvesDashDamageAndRages()
     {
         StartUnlockedLevel(4, "Peashooter");
-        Do("click Peashooter", "press " + Cell(6, 2));
-        Assert.NotNull(GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)));
+        Do("click Peashooter", "press " + Cell(3, 2));
+        Assert.NotNull(GridManager.Instance.GetPlantAt(new Vector2Int(3, 2)));
         WaitFor(() => Manager.GetAllActiveZombies().Count == 3, 16f);
         KillAll();
         WaitFor(() => Manager.GetActiveZombiesOfType("DaveIceCarBoss").Count == 1, 16f);
         BaseZombie boss = Manager.GetActiveZombiesOfType("DaveIceCarBoss")[0];
         Assert.Equal(0f, boss.transform.position.y, 2);
 
-        WaitFor(() => GridManager.Instance.GetPlantAt(new Vector2Int(6, 2)) == null, 0.8f); // crushed by the dash, not bitten
-        WaitFor(() => CarState(boss) == "Dashing", 3f);
+        WaitFor(() => CarState(boss) == "Dashing", 1f);
         float health = Hp(boss);
         boss.TakeDamage(1000f);
         Assert.Equal(health - 500f, Hp(boss), 0);
-        WaitFor(() => CarState(boss) == "Cooling", 2f);
+        WaitFor(() => GridManager.Instance.GetPlantAt(new Vector2Int(3, 2)) == null, 1f); // crushed by the dash, not bitten
+        Assert.Equal("Crashed", CarState(boss));
+        WaitFor(() => CarState(boss) == "Moving", 1.5f);
         health = Hp(boss);
         boss.TakeDamage(1000f);
         Assert.Equal(health - 1000f, Hp(boss), 0);
 
         float x = boss.transform.position.x;
         Do("wait 1.5");
+        Assert.Equal("Moving", CarState(boss));
         Assert.True(boss.transform.position.x < x - 1f);
         Assert.True(Mathf.Abs(boss.transform.position.y) > 0.05f);
 
