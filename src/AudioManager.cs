@@ -37,6 +37,11 @@ public class AudioManager : MonoBehaviour
     // 音效播放器池
     private List<AudioSource> sfxSources = new List<AudioSource>();
     
+    // 正在进行的音乐交叉淡入淡出
+    private Coroutine crossFadeCoroutine;
+    private AudioSource crossFadeSource;
+    private float crossFadeVolume;
+    
     // 当前场景名称
     private string currentSceneName;
     
@@ -277,12 +282,14 @@ public class AudioManager : MonoBehaviour
             // 检查音乐是否已加载
             if (musicClips.TryGetValue(levelConfig.levelMusicName, out AudioClip musicClip))
             {
+                StopCrossFade();
+                
                 // 如果需要淡入淡出效果
                 if (fadeTime > 0 && musicSource.isPlaying)
                 {
                     // On this cross-fade path, the new clip ends at the current music volume.
                     // levelConfig.musicVolume is applied only on the direct-start path below.
-                    StartCoroutine(CrossFadeMusic(musicClip, fadeTime));
+                    crossFadeCoroutine = StartCoroutine(CrossFadeMusic(musicClip, fadeTime));
                 }
                 else
                 {
@@ -312,10 +319,12 @@ public class AudioManager : MonoBehaviour
     {
         if (musicClips.TryGetValue(musicName, out AudioClip clip))
         {
+            StopCrossFade();
+            
             // 如果需要淡入淡出效果
             if (fadeInTime > 0 && musicSource.isPlaying)
             {
-                StartCoroutine(CrossFadeMusic(clip, fadeInTime));
+                crossFadeCoroutine = StartCoroutine(CrossFadeMusic(clip, fadeInTime));
             }
             else
             {
@@ -333,16 +342,33 @@ public class AudioManager : MonoBehaviour
     }
 
     /// <summary>
+    /// Stops a cross-fade that is still running, drops its temporary source and gives the music
+    /// back the volume the fade started from, so a new change starts from a whole volume.
+    /// </summary>
+    private void StopCrossFade()
+    {
+        if (crossFadeCoroutine != null)
+        {
+            StopCoroutine(crossFadeCoroutine);
+            crossFadeCoroutine = null;
+            Destroy(crossFadeSource);
+            musicSource.volume = crossFadeVolume;
+        }
+    }
+
+    /// <summary>
     /// The new clip plays on a temporary source while the old one fades out. Afterwards,
     /// musicSource takes over the new clip at the temporary source's playback position, so the
-    /// handover does not restart the track.
+    /// handover does not restart the track. Volume or mute changes during the fade set the volume
+    /// it ends at.
     /// </summary>
     private System.Collections.IEnumerator CrossFadeMusic(AudioClip newClip, float fadeTime)
     {
-        float originalVolume = musicSource.volume;
+        crossFadeVolume = musicSource.volume;
         
         // 创建临时音源实现交叉淡入淡出
         AudioSource tempSource = gameObject.AddComponent<AudioSource>();
+        crossFadeSource = tempSource;
         tempSource.clip = newClip;
         tempSource.volume = 0f;
         tempSource.loop = true;
@@ -358,9 +384,9 @@ public class AudioManager : MonoBehaviour
             float normalizedTime = timer / fadeTime;
             
             // 原始音乐逐渐减小音量
-            musicSource.volume = originalVolume * (1 - normalizedTime);
+            musicSource.volume = crossFadeVolume * (1 - normalizedTime);
             // 新音乐逐渐增大音量
-            tempSource.volume = originalVolume * normalizedTime;
+            tempSource.volume = crossFadeVolume * normalizedTime;
             
             yield return null;
         }
@@ -370,12 +396,13 @@ public class AudioManager : MonoBehaviour
         
         // 配置新音源
         musicSource.clip = newClip;
-        musicSource.volume = originalVolume;
+        musicSource.volume = crossFadeVolume;
         musicSource.time = newSourceTime; // 保持音乐连贯性
         musicSource.Play();
         
         // 清理临时音源
         Destroy(tempSource);
+        crossFadeCoroutine = null;
     }
 
     public void StopMusic(float fadeOutTime = 0f)
@@ -432,12 +459,14 @@ public class AudioManager : MonoBehaviour
         {
             musicSource.volume = musicCategory.volume;
         }
+        crossFadeVolume = musicCategory.isMuted ? 0f : musicCategory.volume;
     }
 
     public void ToggleMusicMute()
     {
         musicCategory.isMuted = !musicCategory.isMuted;
         musicSource.volume = musicCategory.isMuted ? 0f : musicCategory.volume;
+        crossFadeVolume = musicSource.volume;
     }
 
     // ===================== 音效管理 =====================

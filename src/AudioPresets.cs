@@ -13,7 +13,7 @@ public static class AudioPresets
             {
                 { "Main_menu", Music.MenuTheme },
                 { "LevelSelectScene", Music.MainTheme },
-                { "GameScene", Music.Grasswalk }
+                { "GameScene", Music.PlantSelectionTheme }
             };
 
         /// <summary>
@@ -42,8 +42,8 @@ public static class AudioPresets
     {
         public const string MainTheme = "MainTheme";
         public const string MenuTheme = "MenuTheme";
-        public const string Grasswalk = "Chooseyourseeds";
-        public const string PlantSelectionTheme = "Grasswalk";
+        public const string Grasswalk = "Grasswalk";
+        public const string PlantSelectionTheme = "Chooseyourseeds";
     }
 
     public static class SFX

@@ -211,8 +211,8 @@ public class ButterWallnut : BasePlant
     private IEnumerator RecoverZombieAnimationSpeed(Animator zombieAnimator, float delay)
     {
         yield return new WaitForSeconds(delay);
-        // Skips zombies that were pooled or disabled meanwhile; ResetZombieState does not touch
-        // Animator.speed.
+        // Skips zombies that were pooled or disabled meanwhile; ResetZombieState sets
+        // Animator.speed back to 1 when the pool reuses one.
         if (zombieAnimator != null && zombieAnimator.gameObject.activeInHierarchy)
         {
             zombieAnimator.speed = 1f;

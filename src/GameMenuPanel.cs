@@ -121,8 +121,11 @@ public class GameMenuPanel : MonoBehaviour
     {
         if (button != null)
         {
-            // The earlier button keeps its Show listener; repeated calls with the same button add
-            // duplicate listeners.
+            // 移除旧按钮的监听，避免同一按钮重复添加导致一次点击显示两次
+            if (menuButton != null)
+            {
+                menuButton.onClick.RemoveListener(Show);
+            }
             menuButton = button;
             menuButton.onClick.AddListener(Show);
         }
@@ -137,8 +140,13 @@ public class GameMenuPanel : MonoBehaviour
             AudioManager.Instance.PlaySFX("tap");
         }
 
-        // 暂停游戏
-        previousTimeScale = Time.timeScale;
+        // 暂停游戏（菜单已打开或正在关闭时保留原来的时间缩放）
+        if (!gameObject.activeSelf)
+        {
+            previousTimeScale = Time.timeScale;
+        }
+        // 停止未完成的关闭动画，避免它随后隐藏菜单并恢复时间
+        DOTween.Kill(panelRect);
         // Zero time scale freezes Time.deltaTime-driven gameplay; the menu tweens use
         // SetUpdate(true) so they still play.
         Time.timeScale = 0f;
@@ -178,6 +186,7 @@ public class GameMenuPanel : MonoBehaviour
         sequence.Join(canvasGroup.DOFade(1f, animationDuration).SetEase(Ease.OutQuad));
         
         sequence.SetUpdate(true); // 不受时间缩放影响
+        sequence.SetTarget(panelRect); // 销毁或再次显示时可按目标停止
     }
 
     // 播放隐藏动画
@@ -203,6 +212,7 @@ public class GameMenuPanel : MonoBehaviour
         });
         
         sequence.SetUpdate(true); // 不受时间缩放影响
+        sequence.SetTarget(panelRect); // 销毁或再次显示时可按目标停止
     }
 
     // 继续游戏按钮点击

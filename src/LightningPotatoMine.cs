@@ -283,6 +283,10 @@ public class LightningPotatoMine : BasePlant
         // Clears stale zombie references from before pooling.
         zombiesInRange.Clear();
         
+        // 重新开始检测周围僵尸（爆炸或死亡后检测协程已结束）
+        StopAllCoroutines();
+        StartCoroutine(DetectZombiesRoutine());
+        
         // 重置动画状态
         if (animator != null)
         {

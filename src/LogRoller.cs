@@ -23,6 +23,8 @@ public class LogRoller : BasePlant
     private float distanceTraveled = 0f;
     private Coroutine rollCoroutine;
     private float lastSoundTime = 0f;
+    // 本次滚动已经撞过的僵尸，每个只伤害和击退一次
+    private System.Collections.Generic.HashSet<BaseZombie> hitZombies = new System.Collections.Generic.HashSet<BaseZombie>();
 
     protected override void Awake()
     {
@@ -151,7 +153,7 @@ public class LogRoller : BasePlant
         foreach (Collider2D hitCollider in hitColliders)
         {
             BaseZombie zombie = hitCollider.GetComponent<BaseZombie>();
-            if (zombie != null && zombie.IsAlive())
+            if (zombie != null && zombie.IsAlive() && hitZombies.Add(zombie))
             {
                 Debug.Log("滚木: 对僵尸造成伤害 " + damage);
                 
@@ -223,6 +225,7 @@ public class LogRoller : BasePlant
         // 重置特有状态
         isRolling = false;
         distanceTraveled = 0f;
+        hitZombies.Clear();
         rollDirection = Vector2.right; // 默认向右滚动
         lastSoundTime = 0f;
         

@@ -278,10 +278,9 @@ public class MainMenuManager : MonoBehaviour
 
         {
 
-            // A slider value of 1 maps to maxUIScale, not to a scale of 1. With the defaults 0.8
-            // to 1.2 it gives 1.2, and because the listener is added afterwards it is not applied
-            // here.
-            uiScaleSlider.value = 1.0f; // 默认值为1
+            // The slider starts at the position of a scale of 1, 0.5 with the defaults 0.8 to 1.2.
+            // The listener is added afterwards, so it is not applied here.
+            uiScaleSlider.value = Mathf.InverseLerp(minUIScale, maxUIScale, 1f); // 默认缩放为1
 
             uiScaleSlider.onValueChanged.AddListener(OnUIScaleChanged);
 
@@ -426,6 +425,10 @@ public class MainMenuManager : MonoBehaviour
         if (optionsPanel != null)
 
         {
+
+            // 停止未完成的关闭动画，避免其回调隐藏刚打开的面板
+
+            optionsPanel.transform.DOKill();
 
             optionsPanel.SetActive(true);
 
@@ -576,6 +579,10 @@ public class MainMenuManager : MonoBehaviour
         if (mainButtonsContainer != null)
 
         {
+
+            // 停止未完成的关闭动画，避免其回调隐藏刚显示的按钮
+
+            mainButtonsContainer.transform.DOKill();
 
             mainButtonsContainer.SetActive(true);
 

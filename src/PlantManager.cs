@@ -121,6 +121,9 @@ public class PlantManager : MonoBehaviour
                     continue;
                 }
                 
+                // 记录解析出的名称，预览偏移按此名称查找
+                pair.plantName = plantName;
+                
                 // 添加实际预制体到字典，这是用于实际游戏中放置的
                 plantPrefabDict[plantName] = pair.plantPrefab;
                 
@@ -380,8 +383,8 @@ public class PlantManager : MonoBehaviour
         
         // 应用位置偏移
         Vector2 positionOffset = Vector2.zero;
-        // The offset is found by a linear search comparing pair.plantName. Entries whose name came
-        // from BasePlant or the prefab name never match, so they get a zero offset.
+        // The offset is found by a linear search comparing pair.plantName, which initialisation
+        // fills with the name from BasePlant or the prefab when it was left empty.
         foreach (var pair in plantPrefabPairs)
         {
             if (pair.plantName == currentPreviewPlantName)

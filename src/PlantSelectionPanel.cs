@@ -864,6 +864,8 @@ public class PlantSelectionPanel : MonoBehaviour
         // 等待面板关闭动画结束后再开始游戏
         float delay = UIAnimationManager.Instance != null ? panelAnimationDuration : 0f;
         DOTween.Sequence().AppendInterval(delay).AppendCallback(() => {
+        // 结束开始游戏时设置的卡牌动画状态
+        EndCardAnimation();
         if (startGameCallback != null)
         {
             startGameCallback();

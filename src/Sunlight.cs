@@ -64,7 +64,7 @@ public class Sunlight : MonoBehaviour
         // 确保在启用时能正确开始自动收集计时
         if (_isInitialized)
         {
-            // Only after initialisation. The timer is mainly started when the fall ends; this
+            // Only after initialisation. The timer is mainly started when the fall begins; this
             // covers re-enabling after a disable has stopped it.
             StartAutoCollectTimer();
         }
@@ -124,13 +124,13 @@ public class Sunlight : MonoBehaviour
         // 计算目标位置（地面）- 确保是当前位置的y坐标为实际地面
         _targetPosition = new Vector3(currentPos.x, groundY, currentPos.z);
 
+        // 启动自动收集计时（计时先等待下落完成）
+        StartAutoCollectTimer();
+
         // 下落动画 - 使用DoTween实现匀速下落
         transform.DOMove(_targetPosition, fallSpeed)
             .SetEase(Ease.Linear)
             .OnComplete(() => {
-                // 启动落地后的自动收集计时
-                StartAutoCollectTimer();
-                
                 // 添加轻微的弹跳效果表示阳光已落地
                 transform.DOPunchScale(new Vector3(0.2f, 0.2f, 0.2f), 0.3f, 2, 0.5f);
             });

@@ -481,12 +481,12 @@ public class UIAnimationManager : MonoBehaviour
         Vector3 originalPosition = camera.transform.position;
         
         // 存储原始位置，以便之后恢复
-        OriginalPositionHolder positionHolder = camera.gameObject.AddComponent<OriginalPositionHolder>();
-        // AddComponent is called on every selection, so a second selection before a return leaves
-        // two holders, and the return path's GetComponent reads only one of them; the holder from
-        // the first call keeps the earliest position.
-        if (positionHolder != null)
+        OriginalPositionHolder positionHolder = camera.gameObject.GetComponent<OriginalPositionHolder>();
+        // A second selection before a return reuses the one holder, which keeps the position from
+        // before the first selection, so the return path always finds it.
+        if (positionHolder == null)
         {
+            positionHolder = camera.gameObject.AddComponent<OriginalPositionHolder>();
             positionHolder.originalPosition = originalPosition;
         }
         

@@ -76,6 +76,8 @@ public class WhirlwindPlant : BasePlant
             {
                 foreach (Collider2D col in zombieColliders)
                 {
+                    // 跳过已被其他植物消灭并销毁的僵尸
+                    if (col == null) continue;
                     BaseZombie zombie = col.GetComponent<BaseZombie>();
                     if (zombie != null && zombie.IsAlive())
                     {

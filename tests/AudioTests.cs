@@ -43,6 +43,17 @@ public class AudioTests : GameTest
         Assert.Single(Object.FindObjectsOfType<AudioManager>());
     }
 
+    // Level music started while the scene's cross-fade still runs ends alone and at full volume
+    [Fact]
+    public void MusicChangedMidCrossFadeEndsWhole()
+    {
+        Do("click StartButton", "wait 1", "click Level1Button", "wait 0.7", "click Peashooter", "wait 0.5");
+        Do("click StartGameButton", "wait 3");
+        Assert.Equal("Grasswalk", Audio.GetCurrentMusicName());
+        Assert.Equal(new[] { 1f }, PlayingVolumes("Grasswalk"));
+        Assert.Empty(PlayingVolumes("Chooseyourseeds"));
+    }
+
     // A sound repeated within its cooldown plays at most 3 times, each quieter; after the cooldown it is fresh
     [Fact]
     public void RepeatedSoundIsLimitedAndQuieter()

@@ -31,8 +31,13 @@ public class CardAndPlantingTests : GameTest
         Assert.Equal(new[] { "Peashooter" }, Names<CardButton>(c => c.PlantName));
         Assert.Equal("CardContainer", Find<CardButton>().transform.parent.name);
         Assert.Equal(0, Find<ZombieWaveController>().CurrentWaveIndex);
+        Assert.Null(Camera.main.GetComponent<OriginalPositionHolder>());
         Do("wait 6");
         Assert.NotNull(Find<Sunlight>());
+
+        Cards.ReturnToCardSelection();
+        Do("wait 2", "click HealingSunflower", "wait 0.5");
+        Assert.Contains("HealingSunflower", Cards.GetSelectedCards().Select(c => c.plantName));
     }
 
     // Test mode lists every card; an eighth card shakes the row.

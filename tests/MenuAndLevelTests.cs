@@ -132,12 +132,16 @@ public class MenuAndLevelTests : GameTest
         Assert.Equal(1f, Time.timeScale);
     }
 
-    // Job 28: pause, sliders, resume at the chosen speed, restart and main menu
+    // Job 28: pause (once a click, also after the menu button is set again), sliders, resume at the chosen speed
+    // (also after reopening mid-close), restart and main menu
     [Fact]
     public void PauseMenuWorks()
     {
         StartLevel(1, "Peashooter");
+        GameMenuPanel menu = Object.FindObjectsOfType<GameMenuPanel>(true)[0];
+        menu.SetMenuButton(menu.menuButton);
         Do("click MenuButton");
+        Assert.Equal(1, Log.Split("游戏状态切换为: Paused").Length - 1);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(GameManager.GameState.Paused, GameManager.Instance.CurrentState);
         Do("slide SpeedSlider 3", "slide MusicSlider 0.4", "slide SoundSlider 0.3");
@@ -146,6 +150,8 @@ public class MenuAndLevelTests : GameTest
         Do("click ResumeButton", "wait 1");
         Assert.Equal(3f, Time.timeScale);
         Assert.Null(Commands.FindButton("ResumeButton"));
+        Do("click MenuButton", "click ResumeButton", "wait 0.1", "click MenuButton", "wait 1", "click ResumeButton", "wait 1");
+        Assert.Equal(3f, Time.timeScale);
 
         GameManager first = GameManager.Instance;
         Do("click MenuButton", "click RestartButton", "wait 1");

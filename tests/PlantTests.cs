@@ -76,7 +76,7 @@ public class PlantTests : PlantJobTest
         Assert.False(stepping.IsAlive());
     }
 
-    // Job 20: the log rolls to the end of its run, hurting and pushing back the zombie, then is gone.
+    // Job 20: the log rolls to the end of its run, hurting and pushing back the zombie once, then is gone.
     [Fact]
     public void LogRollerRollsThroughZombies()
     {
@@ -94,7 +94,7 @@ public class PlantTests : PlantJobTest
         Assert.True(log == null);
         Assert.Null(PlantAt(0, 0));
         Assert.True(farthest >= 10.5f, "the log stopped at x=" + farthest);
-        Assert.True(Hp(zombie) < 100f);
+        Assert.Equal(80f, Hp(zombie), 1);
         Assert.True(pushed > 1.5f);
     }
 

@@ -26,6 +26,11 @@ namespace UnityEngine.Events
             return listeners.ToArray();
         }
 
+        protected void Remove(Delegate call)
+        {
+            listeners.RemoveAll(d => d.Equals(call));
+        }
+
         public void RemoveAllListeners()
         {
             listeners.Clear();
@@ -38,6 +43,11 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            Remove(call);
         }
 
         public void Invoke()
