@@ -54,13 +54,14 @@ public class NormalZombie : BaseZombie
                 if (animator != null)
                 {
                     // 尝试查找常见的头部骨骼名称
-                    foreach (var bone in animator.GetBoneTransform(HumanBodyBones.Head) != null ? 
-                        new Transform[] { animator.GetBoneTransform(HumanBodyBones.Head) } :
+                    Transform headBone = animator.GetBoneTransform(HumanBodyBones.Head);
+                    foreach (var bone in headBone != null ? 
+                        new Transform[] { headBone } :
                         GetComponentsInChildren<Transform>())
                     {
                         // The Animator's head bone is taken whatever its name. Other names match
                         // case-sensitively only on the first letter, so "HEAD" or "hEad" would not.
-                        if (bone == animator.GetBoneTransform(HumanBodyBones.Head) || bone.name.Contains("head") || bone.name.Contains("Head"))
+                        if (bone == headBone || bone.name.Contains("head") || bone.name.Contains("Head"))
                         {
                             armorAttachPoint = bone;
                             break;

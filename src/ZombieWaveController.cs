@@ -450,11 +450,7 @@ public class ZombieWaveController : MonoBehaviour
             Debug.LogError($"生成僵尸协程时发生错误: {e.Message}");
             
             // 中断所有协程
-            foreach (var coroutine in zombieSpawnCoroutines) {
-                if (coroutine != null) {
-                    StopCoroutine(coroutine);
-                }
-            }
+            StopZombieSpawnCoroutines();
             
             // 重置状态
             isSpawningWave = false;
