@@ -115,7 +115,7 @@ public class BucketZombie : NormalZombie
     public override void TakeDamage(float damage)
     {
         // 记录受伤前的防具状态，用于判断铁桶是否刚被破坏
-        bool beforeHasArmor = HasArmor();
+        bool hadArmor = HasArmor();
         // The type must be captured before base.TakeDamage, because DestroyArmor resets it to
         // None.
         ArmorType armorType = GetArmorType();
@@ -126,7 +126,7 @@ public class BucketZombie : NormalZombie
         UpdateBucketVisualState();
         
         // 检查是否铁桶刚被破坏
-        if (beforeHasArmor && !HasArmor() && armorType == ArmorType.Bucket)
+        if (hadArmor && !HasArmor() && armorType == ArmorType.Bucket)
         {
             PlayBucketDestroyEffect();
         }

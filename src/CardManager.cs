@@ -1120,7 +1120,7 @@ public class CardManager : MonoBehaviour
         if (PlantManager.Instance != null)
         {
             PlantManager.Instance.CreatePlantPreview(plantName);
-            Debug.Log($"预览状态: 植物={PlantManager.Instance.GetCurrentPreviewPlantName}, 有效={PlantManager.Instance.IsPreviewValid}");
+            Debug.Log($"预览状态: 植物={PlantManager.Instance.CurrentPreviewPlantName}, 有效={PlantManager.Instance.IsPreviewValid}");
         }
     }
 

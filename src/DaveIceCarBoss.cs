@@ -513,12 +513,12 @@ public class DaveIceCarBoss : BaseZombie
     }
     
     // 通用移动方法，支持水平和垂直移动
-    private void MoveInDirection(float horizontalDirection, float verticalDirection, float speed)
+    private void MoveInDirection(float horizontalDirection, float verticalMovement, float speed)
     {
         // 计算移动向量
         Vector3 moveVector = new Vector3(
             horizontalDirection * speed * Time.deltaTime,
-            verticalDirection * Time.deltaTime,
+            verticalMovement * Time.deltaTime,
             0f
         );
         
@@ -733,9 +733,9 @@ public class DaveIceCarBoss : BaseZombie
         if (enableVerticalMovement && Application.isPlaying)
         {
             Gizmos.color = new Color(1f, 0.5f, 0f, 0.2f);
-            Vector3 topPoint = new Vector3(transform.position.x, initialYPosition, transform.position.z);
+            Vector3 rangeCenter = new Vector3(transform.position.x, initialYPosition, transform.position.z);
             Vector3 size = new Vector3(3f, verticalMoveRange * 2, 0.1f);
-            Gizmos.DrawCube(topPoint, size);
+            Gizmos.DrawCube(rangeCenter, size);
         }
         
         // 绘制边界检测线

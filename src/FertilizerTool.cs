@@ -338,9 +338,9 @@ public class FertilizerTool : MonoBehaviour
     {
         if (fertilizerEffectPrefab != null)
         {
-            GameObject eff = Instantiate(fertilizerEffectPrefab, position, Quaternion.identity);
+            GameObject effect = Instantiate(fertilizerEffectPrefab, position, Quaternion.identity);
             // The effect instance is removed after 3 s whatever its own duration.
-            Destroy(eff, 3f);
+            Destroy(effect, 3f);
         }
     }
 

@@ -201,7 +201,7 @@ public class NormalZombie : BaseZombie
         ArmorType armorType = GetArmorType();
         // State is captured before the base call because base.TakeDamage may change armour health
         // or remove the armour.
-        float beforeArmorHealth = GetArmorHealthPercentage();
+        float armorPercentageBefore = GetArmorHealthPercentage();
         
         // 调用基础受伤方法
         base.TakeDamage(damage);
@@ -211,7 +211,7 @@ public class NormalZombie : BaseZombie
         {
             // Effect only when the armour survives the hit and lost health; a destroyed armour is
             // left to subclasses.
-            if (HasArmor() && beforeArmorHealth > GetArmorHealthPercentage())
+            if (HasArmor() && armorPercentageBefore > GetArmorHealthPercentage())
             {
                 // 防具还在但受损了
                 PlayArmorDamageEffect(armorType);

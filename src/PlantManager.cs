@@ -594,7 +594,7 @@ public class PlantManager : MonoBehaviour
     /// <summary>
     /// 获取当前预览的植物名称
     /// </summary>
-    public string GetCurrentPreviewPlantName => currentPreviewPlantName;
+    public string CurrentPreviewPlantName => currentPreviewPlantName;
     
     /// <summary>
     /// 当引用被销毁时

@@ -477,7 +477,7 @@ public class ZombieWaveController : MonoBehaviour
         }
     }
     
-    private IEnumerator SpawnZombieTypeCoroutine(int waveIndex, LevelConfig.ZombieSpawnData zombieData, int zombiesAlreadySpawned, System.Action onZombieSpawned)
+    private IEnumerator SpawnZombieTypeCoroutine(int waveIndex, LevelConfig.ZombieSpawnData zombieData, int zombiesAlreadySpawned, System.Action onSpawned)
     {
         if (string.IsNullOrEmpty(zombieData.zombieType))
         {
@@ -522,7 +522,7 @@ public class ZombieWaveController : MonoBehaviour
                     zombie.OnZombieDestroyed += RegisterZombieKilled;
                     
                     // 通知外部僵尸已生成
-                    onZombieSpawned?.Invoke();
+                    onSpawned?.Invoke();
                 }
                 else
                 {
