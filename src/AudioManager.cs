@@ -496,8 +496,7 @@ public class AudioManager : MonoBehaviour
         // 设置音效冷却时间
         if (enableSFXCooldown)
         {
-            float cooldown = customSFXCooldowns.ContainsKey(sfxName) ? customSFXCooldowns[sfxName] : defaultSFXCooldown;
-            sfxCooldowns[sfxName] = cooldown;
+            sfxCooldowns[sfxName] = customSFXCooldowns.ContainsKey(sfxName) ? customSFXCooldowns[sfxName] : defaultSFXCooldown;
             // The first play counts as 1. With the defaults, multiplier 0.7 and max 3, two more
             // plays fit within the window, at 0.7 and 0.49 of the volume, and any further plays
             // are dropped.
@@ -567,8 +566,7 @@ public class AudioManager : MonoBehaviour
         // 设置音效冷却时间
         if (enableSFXCooldown)
         {
-            float cooldown = customSFXCooldowns.ContainsKey(sfxName) ? customSFXCooldowns[sfxName] : defaultSFXCooldown;
-            sfxCooldowns[sfxName] = cooldown;
+            sfxCooldowns[sfxName] = customSFXCooldowns.ContainsKey(sfxName) ? customSFXCooldowns[sfxName] : defaultSFXCooldown;
             sfxRepeatCount[sfxName] = 1;
         }
         

@@ -74,8 +74,7 @@ public class BasePlant : MonoBehaviour
         if (ParticleEffectManager.Instance != null && !string.IsNullOrEmpty(plantingEffectType))
         {
             // 在植物位置播放特效
-            Vector3 effectPosition = transform.position;
-            ParticleEffectManager.Instance.PlayEffect(plantingEffectType, effectPosition);
+            ParticleEffectManager.Instance.PlayEffect(plantingEffectType, transform.position);
         }
     }
     

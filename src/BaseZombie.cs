@@ -723,8 +723,7 @@ public class BaseZombie : MonoBehaviour, IZombie
         // 播放死亡粒子效果
         if (ParticleEffectManager.Instance != null && !string.IsNullOrEmpty(deathEffectType))
         {
-            Vector3 position = transform.position;
-            ParticleEffectManager.Instance.PlayEffect(deathEffectType, position, Quaternion.identity, null);
+            ParticleEffectManager.Instance.PlayEffect(deathEffectType, transform.position, Quaternion.identity, null);
         }
     }
     

@@ -259,9 +259,7 @@ public class CardManager : MonoBehaviour
         }
         
         // 获取游戏中所有可能的植物名称
-        var allPlants = PlantManager.Instance.plantPrefabPairs;
-        
-        foreach (var pair in allPlants)
+        foreach (var pair in PlantManager.Instance.plantPrefabPairs)
         {
             if (pair.plantPrefab == null) continue;
             

@@ -94,8 +94,7 @@ public class ChainCherryBomb : BasePlant
         if (renderer != null)
         {
             // Colour moves from white at full timer to red at zero.
-            Color color = Color.Lerp(Color.red, Color.white, progress);
-            renderer.color = color;
+            renderer.color = Color.Lerp(Color.red, Color.white, progress);
         }
     }
     

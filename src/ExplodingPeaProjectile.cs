@@ -40,10 +40,9 @@ public class ExplodingPeaProjectile : Projectile
             PlayExplosionSound();
             
             // 在碰撞点启动爆炸效果
-            Vector3 explosionPoint = transform.position;
             // A separate GameObject runs the ring coroutine, because this projectile goes back to
             // the pool straight away and could not finish it.
-            StartExplosionEffect(explosionPoint);
+            StartExplosionEffect(transform.position);
             
             // 回收子弹
             ReturnToPool();

@@ -259,8 +259,7 @@ public class FertilizerTool : MonoBehaviour
             BasePlant newPlant = PlantManager.Instance.CreatePlant(plantName, emptyPosition.Value);
             if (newPlant != null)
             {
-                float healthPercentage = originalPlant.GetHealthPercentage();
-                SetPlantHealth(newPlant, healthPercentage);
+                SetPlantHealth(newPlant, originalPlant.GetHealthPercentage());
                 // 视觉出现动画
                 newPlant.transform.localScale = Vector3.zero;
                 // The copy pops from zero to full scale over 0.5 s, with OutBack overshooting

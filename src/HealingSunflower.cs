@@ -175,8 +175,7 @@ public class HealingSunflower : BasePlant
     {
         if (ParticleEffectManager.Instance != null && !string.IsNullOrEmpty(healEffectType))
         {
-            Vector3 effectPosition = position;
-            ParticleEffectManager.Instance.PlayEffect(healEffectType, effectPosition, Quaternion.identity);
+            ParticleEffectManager.Instance.PlayEffect(healEffectType, position, Quaternion.identity);
         }
     }
     

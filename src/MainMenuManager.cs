@@ -558,11 +558,9 @@ public class MainMenuManager : MonoBehaviour
 
                 // 将实际缩放值转换回0-1的滑动条值
 
-                float sliderValue = Mathf.InverseLerp(minUIScale, maxUIScale, scale);
-
                 // InverseLerp clamps the result to 0..1, so a saved scale outside the current
                 // min/max pins the slider to an end. For example, 1.0 with 0.8 to 1.2 gives 0.5.
-                uiScaleSlider.value = sliderValue;
+                uiScaleSlider.value = Mathf.InverseLerp(minUIScale, maxUIScale, scale);
 
             }
 

@@ -66,9 +66,8 @@ public class ProjectileManager : MonoBehaviour
                 continue;
             }
 
-            GameObject source = prefab;
             pools.Add(type, new ObjectPool<Projectile>(
-                () => Instantiate(source).GetComponent<Projectile>(),
+                () => Instantiate(prefab).GetComponent<Projectile>(),
                 null,
                 projectile => projectile.gameObject.SetActive(false),
                 projectile =>

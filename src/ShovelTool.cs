@@ -177,8 +177,7 @@ public class ShovelTool : MonoBehaviour
             if (ParticleEffectManager.Instance != null && !string.IsNullOrEmpty(digEffectType))
             {
                 // The dig effect plays at the shovel position, not at the plant's.
-                Vector3 position = shovelObject.transform.position;
-                ParticleEffectManager.Instance.PlayEffect(digEffectType, position);
+                ParticleEffectManager.Instance.PlayEffect(digEffectType, shovelObject.transform.position);
             }
 
             // 获取植物组件并清理

@@ -333,9 +333,7 @@ public class ZombieManager : MonoBehaviour
         Vector2Int gridPosition = new Vector2Int(gridColumns - 1, row);
         
         // 使用生成点的位置和旋转
-        BaseZombie zombie = SpawnZombie(zombieType, spawnPoint.position, spawnPoint.rotation, gridPosition);
-        
-        return zombie;
+        return SpawnZombie(zombieType, spawnPoint.position, spawnPoint.rotation, gridPosition);
     }
     
     // 在随机行的生成点生成僵尸

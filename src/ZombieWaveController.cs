@@ -260,7 +260,7 @@ public class ZombieWaveController : MonoBehaviour
         if (levelConfig == null || TotalWaves == 0) return 0f;
         // Uses a 1-based wave number. For example, index 2 of 5 waves gives 3/5 = 0.6, and before
         // start (index -1) it gives 0.
-        return (float)(currentWaveIndex + 1) / (float)TotalWaves;
+        return (float)(currentWaveIndex + 1) / TotalWaves;
     }
     
     // 添加安全检查：僵尸死亡时减少计数器
@@ -598,8 +598,7 @@ public class ZombieWaveController : MonoBehaviour
         if (zombieManager == null) return true;
         
         // 使用僵尸管理器的GetAllActiveZombies()方法检查所有僵尸
-        List<BaseZombie> activeZombies = zombieManager.GetAllActiveZombies();
-        return activeZombies.Count <= 0;
+        return zombieManager.GetAllActiveZombies().Count <= 0;
     }
     
     // 等待所有僵尸被清除的协程
