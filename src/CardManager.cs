@@ -1135,7 +1135,7 @@ public class CardManager : MonoBehaviour
     }
 }
 
-// 添加扩展方法来获取植物的攻击冷却时间
+// 获取植物攻击冷却时间的扩展方法
 public static class ShooterPlantExtensions
 {
     public static float GetAttackCooldown(this ShooterPlant shooterPlant)

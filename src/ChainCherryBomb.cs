@@ -16,9 +16,9 @@ public class ChainCherryBomb : BasePlant
     
     [Header("子弹生成设置")]
     [SerializeField] private string bulletType = "Default"; // 子弹类型
-    [SerializeField] private int bulletsPerRing = 36; // 每环子弹数量，调整为合理值
+    [SerializeField] private int bulletsPerRing = 36; // 每环子弹数量
     [SerializeField] private float bulletSpawnRadius = 1.5f; // 子弹生成半径
-    [SerializeField] private int ringsCount = 3; // 环数，减少默认值
+    [SerializeField] private int ringsCount = 3; // 环数
     [SerializeField] private float ringDelay = 0.1f; // 每环之间的延迟
     
     // 特有状态
@@ -125,7 +125,7 @@ public class ChainCherryBomb : BasePlant
         // 对范围内的僵尸造成伤害
         DamageZombiesInArea(transform.position, explosionRadius, explosionDamage);
         
-        // 创建多环子弹效果 - 使用协程而不是在批处理中创建
+        // 用协程逐环创建子弹效果
         StartMultipleRingsEffect(transform.position);
         
         // 植物死亡

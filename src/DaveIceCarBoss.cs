@@ -38,7 +38,7 @@ public class DaveIceCarBoss : BaseZombie
     [Tooltip("冰车撞击音效名称")]
     [SerializeField] private string crashAudioName = "car_crash";
     
-    // 添加碰撞检测图层掩码
+    // 碰撞检测图层掩码
     [Header("碰撞检测设置")]
     [Tooltip("用于检测植物的图层掩码")]
     [SerializeField] private LayerMask plantDetectionLayerMask;
@@ -335,7 +335,7 @@ public class DaveIceCarBoss : BaseZombie
     // 改变垂直方向
     private void ChangeVerticalDirection()
     {
-        // 添加一定几率保持原方向，使移动更自然
+        // 一定几率保持原方向，使移动更自然
         if (Random.value < 0.2f)
         {
             return;
@@ -536,7 +536,7 @@ public class DaveIceCarBoss : BaseZombie
         }
     }
     
-    // 保留旧的水平移动方法，用于其他状态
+    // 水平移动，附带垂直移动
     private void MoveHorizontal(float direction, float speed)
     {
         MoveInDirection(direction, CalculateVerticalMovement(), speed);

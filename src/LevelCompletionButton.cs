@@ -103,7 +103,7 @@ public class LevelCompletionButton : MonoBehaviour
         UnityEngine.SceneManagement.SceneManager.LoadScene("LevelSelectScene");
     }
     
-    // 初始化方法，添加回调参数
+    // 初始化方法，可传入回调
     public void Initialize(System.Action callback = null)
     {
         // 重置缩放

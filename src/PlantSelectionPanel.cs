@@ -18,7 +18,7 @@ public class PlantSelectionPanel : MonoBehaviour
     [SerializeField] private Button startGameButton;              // 开始游戏按钮
     [SerializeField] private Transform selectedCardsContainer;     // 已选卡片容器
     [SerializeField] private GameObject selectedCardPrefab;       // 已选卡片预制体
-    [SerializeField] private Camera mainCamera;      // 添加主摄像机引用，用于视角切换
+    [SerializeField] private Camera mainCamera;      // 主摄像机引用，用于视角切换
     [SerializeField] private SunlightManager sunlightManager; // 阳光管理器引用
 
     [Header("动画设置")]

@@ -31,10 +31,10 @@ public class Projectile : MonoBehaviour
     /// </summary>
     private Vector3 worldPosition; // 记录子弹的世界坐标
     
-    // 添加一个标志防止重复释放
+    // 防止重复释放的标志
     private bool isReturningToPool = false;
     
-    // 添加公共属性以访问子弹类型
+    // 子弹类型的公共属性
     public string ProjectileType => projectileType;
 
     private void Awake()

@@ -250,7 +250,7 @@ public class Sunlight : MonoBehaviour
         }
     }
 
-    // 添加重置方法用于对象池复用
+    // 重置状态，用于对象池复用
     public void ResetState()
     {
         _isCollected = false;

@@ -77,7 +77,7 @@ public class SunlightProducer : MonoBehaviour
         }
     }
     
-    // 添加方法来修改生产间隔
+    // 修改生产间隔
     public void SetProductionInterval(float interval)
     {
         // Clamped to 0.1 s so the loop can never spin with a zero or negative wait.

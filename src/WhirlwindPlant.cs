@@ -13,7 +13,7 @@ public class WhirlwindPlant : BasePlant
     [SerializeField] private float forceMagnitude = 10f; // 吸引力大小
 
     [Header("音效")]
-    [SerializeField] private string attractSoundName = "whoosh"; // 使用更合适的音效名
+    [SerializeField] private string attractSoundName = "whoosh"; // 吸引音效名
     
     [SerializeField] private LayerMask zombieLayer; // 僵尸层
 
@@ -111,7 +111,7 @@ public class WhirlwindPlant : BasePlant
 
     private void OnDrawGizmosSelected()
     {
-        // 绘制吸引范围 - 更明显的视觉提示
+        // 绘制吸引范围
         Gizmos.color = new Color(0.2f, 0.6f, 1f, 0.3f); // 蓝色半透明
         Gizmos.DrawSphere(transform.position, attractRadius);
         Gizmos.color = new Color(0.2f, 0.6f, 1f, 1f); // 蓝色不透明

@@ -80,7 +80,7 @@ public class ZombieDetectionZone : MonoBehaviour
     /// </summary>
     private void OnTriggerStay2D(Collider2D other)
     {
-        // 添加持续检测 - 僵尸可能一直保持在检测区域内
+        // 持续检测 - 僵尸可能一直保持在检测区域内
         TryDetectZombie(other, "OnTriggerStay2D");
     }
     

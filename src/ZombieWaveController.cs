@@ -30,7 +30,7 @@ public class ZombieWaveController : MonoBehaviour
     private Coroutine waitForZombiesClearedCoroutine;
     private bool isWaitingForZombiesCleared = false;
 
-    // 添加僵尸计数安全检查
+    // 僵尸计数安全检查
     private float stuckDetectionTimer = 0f;
     private const float STUCK_DETECTION_TIMEOUT = 60f; // 60秒没变化则认为卡住
     private int lastZombiesRemaining = 0;
@@ -263,7 +263,7 @@ public class ZombieWaveController : MonoBehaviour
         return (float)(currentWaveIndex + 1) / TotalWaves;
     }
     
-    // 添加安全检查：僵尸死亡时减少计数器
+    // 安全检查：僵尸死亡时减少计数器
     public void RegisterZombieKilled()
     {
         zombiesRemainingInWave--;
