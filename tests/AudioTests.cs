@@ -21,7 +21,7 @@ public class AudioTests : GameTest
             .Select(s => s.volume).OrderByDescending(v => v).ToArray();
     }
 
-    // Job 29: entering GameScene cross-fades to its mapped music; one AudioManager survives the scenes
+    // Entering GameScene cross-fades to its mapped music; one AudioManager survives the scenes
     [Fact]
     public void SceneMusicCrossFadesByTheMap()
     {

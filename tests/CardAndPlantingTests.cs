@@ -15,7 +15,7 @@ public class CardAndPlantingTests : GameTest
         return Object.FindObjectsOfType<T>().Select(name).OrderBy(n => n).ToList();
     }
 
-    // Job 6: list, refused empty start, add, remove, start shows the bar, waves and sun drops.
+    // List, refused empty start, add, remove, start shows the bar, waves and sun drops.
     [Fact]
     public void CardSelectionChoosesCardsAndStartsTheLevel()
     {
@@ -59,7 +59,7 @@ public class CardAndPlantingTests : GameTest
         Assert.Equal(all.Take(7), Cards.GetSelectedCards().Select(c => c.plantName).OrderBy(n => n));
     }
 
-    // Job 7: same card deselects; select shows the preview; a free cell plants, spends and cools down.
+    // Same card deselects; select shows the preview; a free cell plants, spends and cools down.
     [Fact]
     public void CardSelectsAndPlantsOnAFreeCell()
     {
@@ -122,7 +122,7 @@ public class CardAndPlantingTests : GameTest
         Assert.Equal(50, Sun.CurrentSunlight);
     }
 
-    // Job 8: no sun during card selection; a dropped sun clicked adds 25.
+    // No sun during card selection; a dropped sun clicked adds 25.
     [Fact]
     public void SunDropsOnlyInPlayAndAClickCollectsIt()
     {

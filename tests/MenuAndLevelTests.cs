@@ -19,7 +19,7 @@ public class MenuAndLevelTests : GameTest
         return Host.LiveObjects().First(go => go.name == name);
     }
 
-    // Job 1: start plays "gravebutton" and loads LevelSelectScene with MainTheme
+    // Start plays "gravebutton" and loads LevelSelectScene with MainTheme
     [Fact]
     public void StartButtonOpensLevelSelect()
     {
@@ -31,7 +31,7 @@ public class MenuAndLevelTests : GameTest
         Assert.True(AudioManager.Instance.IsMusicPlaying());
     }
 
-    // Job 2: options panel opens and closes; UI scale is applied, saved and restored on the next start
+    // Options panel opens and closes; UI scale is applied, saved and restored on the next start
     [Fact]
     public void OptionsSetUiScaleThatTheNextStartRestores()
     {
@@ -50,7 +50,7 @@ public class MenuAndLevelTests : GameTest
         Assert.Equal(0.25f, Named("UIScaleSlider").GetComponent<Slider>().value, 3);
     }
 
-    // Job 3: the website button opens the URL, quit ends the program
+    // The website button opens the URL, quit ends the program
     [Fact]
     public void WebsiteOpensUrlAndQuitEnds()
     {
@@ -61,7 +61,7 @@ public class MenuAndLevelTests : GameTest
         Assert.True(Host.QuitRequested);
     }
 
-    // Job 4: pointing at a menu button plays "bleep"
+    // Pointing at a menu button plays "bleep"
     [Fact]
     public void HoverPlaysBleep()
     {
@@ -70,7 +70,7 @@ public class MenuAndLevelTests : GameTest
         Assert.True(Playing("bleep"));
     }
 
-    // Job 5: an unlocked level loads GameScene with its config; a locked one is refused
+    // An unlocked level loads GameScene with its config; a locked one is refused
     [Fact]
     public void ChoosesUnlockedLevelOnly()
     {
@@ -83,7 +83,7 @@ public class MenuAndLevelTests : GameTest
         Assert.Same(GameScenes.Levels[0], Find<ZombieWaveController>().LevelConfig);
     }
 
-    // Job 26: win level 1, click the completion button: winmusic, progress kept across runs, LevelSelectScene
+    // Win level 1, click the completion button: winmusic, progress kept across runs, LevelSelectScene
     [Fact]
     public void LevelCompleteUnlocksNextLevelAcrossRuns()
     {
@@ -112,7 +112,7 @@ public class MenuAndLevelTests : GameTest
         Assert.Equal(1, LevelManager.Instance.CurrentLevelIndex);
     }
 
-    // Job 27: a zombie reaching the house shows the game-over panel; its restart reloads GameScene
+    // A zombie reaching the house shows the game-over panel; its restart reloads GameScene
     [Fact]
     public void ZombieAtHouseLosesAndRestartReloads()
     {
@@ -132,7 +132,7 @@ public class MenuAndLevelTests : GameTest
         Assert.Equal(1f, Time.timeScale);
     }
 
-    // Job 28: pause (once a click, also after the menu button is set again), sliders, resume at the chosen speed
+    // Pause (once a click, also after the menu button is set again), sliders, resume at the chosen speed
     // (also after reopening mid-close), restart and main menu
     [Fact]
     public void PauseMenuWorks()
@@ -165,7 +165,7 @@ public class MenuAndLevelTests : GameTest
         Assert.Equal(1f, Time.timeScale);
     }
 
-    // Job 30: level data of the levels example/ builds
+    // Level data of the levels example/ builds
     [Fact]
     public void LevelConfigCountsWavesAndZombies()
     {
@@ -202,7 +202,7 @@ public class MenuAndLevelTests : GameTest
         Assert.Equal(1, custom.EstimateDifficulty());   // under 10 zombies
     }
 
-    // Job 31: UnlockPlant adds the card and saves "UnlockedPlants", which the next GameScene reads back; unknown names warn or are skipped
+    // UnlockPlant adds the card and saves "UnlockedPlants", which the next GameScene reads back; unknown names warn or are skipped
     [Fact]
     public void UnlockPlantAddsCardAndSaves()
     {

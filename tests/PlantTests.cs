@@ -4,7 +4,7 @@ using Xunit;
 
 public class PlantTests : PlantJobTest
 {
-    // Job 16: hurt plants within the radius are healed every interval, up to their maximum.
+    // Hurt plants within the radius are healed every interval, up to their maximum.
     [Fact]
     public void HealingSunflowerHealsHurtNeighboursUpToMax()
     {
@@ -24,7 +24,7 @@ public class PlantTests : PlantJobTest
         Assert.Equal(75f, Hp(far), 3);
     }
 
-    // Job 17: a bite takes 20, a bite may stun the eater for 3 s, and no stun follows within the cooldown.
+    // A bite takes 20, a bite may stun the eater for 3 s, and no stun follows within the cooldown.
     [Fact]
     public void ButterWallnutStunsItsEaterThenCoolsDown()
     {
@@ -45,7 +45,7 @@ public class PlantTests : PlantJobTest
         Assert.True(zombie.IsInState(BaseZombie.ZombieState.Attacking));
     }
 
-    // Job 18: after its fuse the bomb hurts zombies in its radius, fires rings of peas and frees its cell.
+    // After its fuse the bomb hurts zombies in its radius, fires rings of peas and frees its cell.
     [Fact]
     public void ChainCherryBombExplodesAfterItsFuse()
     {
@@ -60,7 +60,7 @@ public class PlantTests : PlantJobTest
         Assert.True(Peas("Default").Count >= 20);
     }
 
-    // Job 19: the mine zaps a zombie in range, and blows up when a zombie steps on it.
+    // The mine zaps a zombie in range, and blows up when a zombie steps on it.
     [Fact]
     public void LightningMineZapsThenExplodesUnderfoot()
     {
@@ -76,7 +76,7 @@ public class PlantTests : PlantJobTest
         Assert.False(stepping.IsAlive());
     }
 
-    // Job 20: the log rolls to the end of its run, hurting and pushing back the zombie once, then is gone.
+    // The log rolls to the end of its run, hurting and pushing back the zombie once, then is gone.
     [Fact]
     public void LogRollerRollsThroughZombies()
     {
@@ -98,7 +98,7 @@ public class PlantTests : PlantJobTest
         Assert.True(pushed > 1.5f);
     }
 
-    // Job 21: zombies within the radius are pulled toward the plant, again after the cooldown.
+    // Zombies within the radius are pulled toward the plant, again after the cooldown.
     [Fact]
     public void WhirlwindPullsNearbyZombies()
     {
@@ -116,7 +116,7 @@ public class PlantTests : PlantJobTest
         Assert.True(near.transform.position.y < y - 0.1f);
     }
 
-    // Job 22: bites wear a plant down, Damaged at half, and at 0 it dies and frees its cell.
+    // Bites wear a plant down, Damaged at half, and at 0 it dies and frees its cell.
     [Fact]
     public void BitesWearAPlantDownUntilItDies()
     {

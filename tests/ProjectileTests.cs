@@ -4,7 +4,7 @@ using Xunit;
 
 public class ProjectileTests : PlantJobTest
 {
-    // Job 12: a pea flies right into the zombie ahead; in shotgun mode a volley fans out.
+    // A pea flies right into the zombie ahead; in shotgun mode a volley fans out.
     [Fact]
     public void ShooterHitsTheZombieAheadAndShotgunFans()
     {
@@ -26,7 +26,7 @@ public class ProjectileTests : PlantJobTest
         Assert.All(fan, p => Assert.True(p.transform.position.x > shooter.transform.position.x + 0.5f));
     }
 
-    // Job 13: an ice pea damages, slows and tints the zombie, which recovers after the slow.
+    // An ice pea damages, slows and tints the zombie, which recovers after the slow.
     [Fact]
     public void IcePeaSlowsAndTintsUntilTheZombieRecovers()
     {
@@ -49,7 +49,7 @@ public class ProjectileTests : PlantJobTest
         Assert.Equal(1f, zombie.GetComponent<Animator>().speed);
     }
 
-    // Job 14: an exploding pea damages the zombie, then rings of plain peas fly out.
+    // An exploding pea damages the zombie, then rings of plain peas fly out.
     [Fact]
     public void ExplodingPeaSendsOutRings()
     {
@@ -61,7 +61,7 @@ public class ProjectileTests : PlantJobTest
         Assert.True(WaitUntil(() => Peas("Default").Count >= 24, 0.5f));
     }
 
-    // Job 15: a cherry pea hurts the zombie hit and every zombie in its blast, none outside.
+    // A cherry pea hurts the zombie hit and every zombie in its blast, none outside.
     [Fact]
     public void CherryPeaBlastsZombiesInItsRadius()
     {

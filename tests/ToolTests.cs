@@ -15,7 +15,7 @@ public class ToolTests : GameTest
         Do("click Sunflower", "press " + Cell(2, 2), "click Peashooter", "press " + Cell(4, 2), "wait 0.1");
     }
 
-    // Job 9: the shovel button digs up a plant and frees its cell.
+    // The shovel button digs up a plant and frees its cell.
     [Fact]
     public void ShovelDigsUpAPlant()
     {
@@ -43,7 +43,7 @@ public class ToolTests : GameTest
         Assert.Null(PlantAt(2, 2));
     }
 
-    // Job 10: a copy (by card key) next to it with the same health share; 15 s cooldown refuses F.
+    // A copy (by card key) next to it with the same health share; 15 s cooldown refuses F.
     [Fact]
     public void FertilizerCopiesAPlantThenCoolsDown()
     {
@@ -69,7 +69,7 @@ public class ToolTests : GameTest
         Assert.True(Shown("FertilizerObject"));
     }
 
-    // Job 11: the glove button picks a plant up and puts it down on a free cell.
+    // The glove button picks a plant up and puts it down on a free cell.
     [Fact]
     public void GloveMovesAPlantToAFreeCell()
     {

@@ -8,7 +8,7 @@ public class WaveTests : ZombieWaveTest
 
     private static bool Won => Commands.FindButton("LevelCompletionButton") != null;
 
-    // Job 25 (and issue 6 slips 1 and 2): level 1's waves come after their delay, in their row and interval, pay their reward once,
+    // Level 1's waves come after their delay, in their row and interval, pay their reward once,
     // and the level-complete button shows only when the last wave is cleared, even though wave 2 reuses wave 1's pooled zombie.
     [Fact]
     public void WavesSpawnPayAndEndTheLevelOnlyWhenTheLastIsCleared()

@@ -61,7 +61,7 @@ public class ZombieTests : ZombieWaveTest
         return Manager.SpawnZombie(type, new Vector3(column - 4, row - 2, 0f), Quaternion.identity, new Vector2Int(column, row));
     }
 
-    // Job 23: the wave's zombie walks left, stops at the sunflower, bites it every second until it dies, then is pooled when killed.
+    // The wave's zombie walks left, stops at the sunflower, bites it every second until it dies, then is pooled when killed.
     [Fact]
     public void ZombieWalksBitesAPlantEverySecondAndDiesIntoThePool()
     {
@@ -143,7 +143,7 @@ public class ZombieTests : ZombieWaveTest
         Assert.True(again.transform.position.x < x - 0.2f);
     }
 
-    // Issue 10: a cone or bucket zombie back from the pool wears full armour again
+    // A cone or bucket zombie back from the pool wears full armour again
     [Fact]
     public void PooledConeAndBucketComeBackArmoured()
     {
@@ -164,7 +164,7 @@ public class ZombieTests : ZombieWaveTest
         Assert.True(bucket.GetBucketSpriteRenderer().enabled);
     }
 
-    // Issue 10: a walking zombie is found, and hit by area effects, in the cell it has walked to
+    // A walking zombie is found, and hit by area effects, in the cell it has walked to
     [Fact]
     public void WalkingZombieIsFoundWhereItIs()
     {
@@ -178,7 +178,7 @@ public class ZombieTests : ZombieWaveTest
         Assert.True(zombie.IsInState(BaseZombie.ZombieState.Frozen));
     }
 
-    // Issue 6 slip 3: the pool gives its zombies the game's "Plants" layer without a missing-layer warning.
+    // The pool gives its zombies the game's "Plants" layer without a missing-layer warning.
     [Fact]
     public void PoolCreatedZombiesUseThePlantsLayer()
     {
@@ -186,7 +186,7 @@ public class ZombieTests : ZombieWaveTest
         Assert.DoesNotContain("未找到plant层", Log);
     }
 
-    // Job 32: queries by row, cell and area; area damage, stun, slow and freeze hit only the zombies in range; clear all.
+    // Queries by row, cell and area; area damage, stun, slow and freeze hit only the zombies in range; clear all.
     [Fact]
     public void ManagerQueriesAndAreaEffects()
     {
@@ -246,7 +246,7 @@ public class ZombieTests : ZombieWaveTest
 
     private static string CarState(BaseZombie boss) => Field(boss, "iceCarState").ToString();
 
-    // Job 24: in level 4's boss wave Dave dashes over a plant, halves damage while dashing, then waits his cooldown out
+    // In level 4's boss wave Dave dashes over a plant, halves damage while dashing, then waits his cooldown out
     // after the crash, driving left drifting up and down, and rages at half health.
     [Fact]
     public void BossCrushesDriftsHalvesDashDamageAndRages()
@@ -285,7 +285,7 @@ public class ZombieTests : ZombieWaveTest
         Assert.Contains("播放音效: boss_rage", Log);
     }
 
-    // Job 24: on level 4 the boss backs up at the lawn's left edge before the house, waits its pause out, then drives on
+    // On level 4 the boss backs up at the lawn's left edge before the house, waits its pause out, then drives on
     [Fact]
     public void BossReversesAtTheLeftEdgeAndPauses()
     {
